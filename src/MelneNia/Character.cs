@@ -1,0 +1,55 @@
+using UnityEngine;
+#if UNITY_5_3
+using UnityEngine.SceneManagement;
+#endif
+using OpenCVForUnity;
+using System.Collections.Generic;
+using UnityEngine.UI;
+using MelneNia;
+
+namespace MelneNia
+{
+    public class Character : MonoBehaviour
+    {
+        public Roster Identifier;
+        public Transform Eyes;
+        public Transform LeftEar;
+        public Transform RightEar;
+        public Transform Nose;
+        public bool Active;
+
+        private static Dictionary<Roster, string> names = new Dictionary<Roster, string>()
+        {
+            {Roster.AppleWhite, "Apple White"},
+            {Roster.HomerSimpson, "Homer Simpson"},
+            {Roster.SubZero, "Sub-Zero"},
+            {Roster.TitioAvo, "Titio Avô"},
+            {Roster.Garfield, "Garfield"},
+            {Roster.Snoopy, "Snoopy"},
+            {Roster.Chaves, "Chaves"},
+            {Roster.Olivia, "Olívia"},
+            {Roster.HelloKitty, "Hello Kitty"},
+            {Roster.Finn, "Finn" },
+        };
+
+        public string Name
+        {
+            get { return names[Identifier]; }
+        }
+
+        public virtual void RemoveMask()
+        {
+            Debug.Log("Removing...");
+        }
+
+        public virtual void AddMask(Point[] points2D, float width, float height)
+        {
+
+        }
+
+        public virtual void UpdateMask(Point[] points2D)
+        {
+
+        }
+    }
+}
