@@ -30,11 +30,22 @@ namespace MelneNia
             {Roster.Olivia, "Olívia"},
             {Roster.HelloKitty, "Hello Kitty"},
             {Roster.Finn, "Finn" },
+            {Roster.Kratos, "Kratos"},
+            {Roster.TwilightSparkle, "Twilight Sparkle"},
+            {Roster.MonicaToy, "Mônica Toy"},
         };
 
         public string Name
         {
-            get { return names[Identifier]; }
+            get { return NameOf(Identifier); }
+        }
+
+        /// <summary>
+        /// Display name of a character; the masks' Name() reads it here too.
+        /// </summary>
+        public static string NameOf(Roster identifier)
+        {
+            return names[identifier];
         }
 
         public virtual void RemoveMask()

@@ -48,18 +48,6 @@ namespace MelneNia
 
 		private Point[] scaledPoints;
 
-		private struct FrameData {
-			public Point[] points;
-			public Mat rgbaMat;
-			public Mat grayMat;
-			public Texture2D texture;
-			public Texture2D grayTexture;
-			public MatOfPoint2f features;
-
-			public bool hasFace;
-			public OpenCVForUnity.Rect facePosition;
-		}
-
 		private FrameData currentFrame, previousFrame;
 		private Texture2D copyOfWebCamTexture;
 		private ThreadPool tp;

@@ -3,7 +3,6 @@ using OpenCVForUnity;
 using MelneNia.Masks;
 using UnityEngine;
 using DG.Tweening;
-using MelneNia.Utils;
 
 namespace MelneNia.Masks
 {

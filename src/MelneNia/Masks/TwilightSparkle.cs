@@ -85,7 +85,7 @@ namespace MelneNia.Masks
         {
             if (animation == CharacterAnimationType.EyeOpenAnimation)
             {
-                video = PlayVideo(SourceAnimation1);                
+                video = this.PlayVideo(SourceAnimation1);                
                 isVoiceAnimation = false;
             }
 
