@@ -86,6 +86,10 @@ namespace MelneNia
 			}
 		}
 
+		private void Start () {
+			StartCV ();
+		}
+
 		private void StartCV () {
 			NextNorbenoApp.LoadTracker();
 

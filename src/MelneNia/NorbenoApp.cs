@@ -258,6 +258,7 @@ namespace MelneNia {
         private float GesturesAreDisabledUntil = -1;
 
         static EyeRecognizer recognizer;
+        SimplePositioner positioner = new SimplePositioner();
 
         private void UpdateFaceData() {
             faceFrameData.hasFace = faces.rows() > 0;
@@ -969,10 +970,18 @@ namespace MelneNia {
                             DetectFaces(null, currentTime);
                         }
 
+                        if(faces.rows() > 0) {
+                            recognizer.NumberOfEyesInMat(grayMat, faces.toList()[0]);
+                        }
+
                         if(faceTracker != null) {
                             AddPoints(null);
                             TrackFace(null);
                             RescalePoints();
+
+                            if(lastTrackStatus) {
+                                positioner.RunEstimationPose(grayMat, faceTracker.getPoints()[0]);
+                            }
                         }
                     }, tp)
                     .ContinueInMainThreadWith((Task task) => {
@@ -1023,6 +1032,7 @@ namespace MelneNia {
             if(lastTrackStatus && hasCharacter) {
                 if(faceTracker.getPoints().Count > 0) {
                     if(faces.rows() > 0) {
+                        gestureRecognizer.UpdatePoints(scaledPoints);
                         if(currChar.Active) {
                             currChar.UpdateMask(scaledPoints);
                         } else {

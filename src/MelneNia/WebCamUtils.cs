@@ -25,7 +25,13 @@ namespace MelneNia {
         private WebCamTexture _userCamera;
 
         public WebCamTexture UserCamera {
-            get { return null; }
+            get {
+                if (_userCamera == null) {
+                    CreateCamera();
+                }
+
+                return _userCamera;
+            }
         }
 
         /// <summary>

@@ -66,7 +66,11 @@ namespace U3D.Threading.Tasks
         public static Task Run(Action action, ThreadPool pool)
         {
             var task = new Task();
-            pool.Enqueue(() => task.Execute(action));
+            Engine.WorkStarted();
+            pool.Enqueue(() => {
+                task.Execute(action);
+                Engine.WorkEnded();
+            });
             return task;
         }
 

@@ -54,6 +54,28 @@ namespace UnityEngine
         /// </summary>
         public static void Post(Action action) => posted.Enqueue(action);
 
+        static readonly object workGate = new object();
+        static int working;
+
+        /// <summary>
+        /// A worker thread's job counts as done within the frame it started in: the next frame
+        /// waits for it, so the simulated clock never runs ahead of the work.
+        /// </summary>
+        public static void WorkStarted()
+        {
+            lock (workGate)
+                working++;
+        }
+
+        public static void WorkEnded()
+        {
+            lock (workGate)
+            {
+                working--;
+                Monitor.PulseAll(workGate);
+            }
+        }
+
         /// <summary>
         /// Forgets every object, scene, coroutine and clock reading (between tests).
         /// </summary>
@@ -90,6 +112,10 @@ namespace UnityEngine
 
         public static void RunFrame()
         {
+            lock (workGate)
+                while (working > 0)
+                    Monitor.Wait(workGate);
+
             float dt = 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 30);
             Time.frameCount++;
             Time.deltaTime = dt;
