@@ -1,3 +1,4 @@
+using System;
 using MelneNia.Masks;
 using OpenCVForUnity;
 
@@ -66,28 +67,8 @@ namespace MelneNia
         {
             get
             {
-                var p = points;
-                if (!IsMouthGestureEnabled || p == null || p.Length <= 65)
-                {
-                    return false;
-                }
-
-                var eyeDistance = p.Distance(LeftEyeCentre, RightEyeCentre);
-                if (eyeDistance <= 0)
-                {
-                    return false;
-                }
-
-                int confirmations = 0;
-                for (int i = 0; i < MouthPairs.GetLength(0); i++)
-                {
-                    if (p.Distance(MouthPairs[i, 0], MouthPairs[i, 1]) / eyeDistance > MouthThreshold)
-                    {
-                        confirmations++;
-                    }
-                }
-
-                return confirmations >= MinMouthConfirmations;
+                return IsMouthGestureEnabled &&
+                    Confirmations(MouthPairs, MouthThreshold, (p, a, b) => p.Distance(a, b)) >= MinMouthConfirmations;
             }
         }
 
@@ -95,31 +76,40 @@ namespace MelneNia
         {
             get
             {
-                var p = points;
-                if (!IsEyebrowGestureEnabled || p == null || p.Length <= RightEyeCentre)
-                {
-                    return false;
-                }
-
-                var eyeDistance = p.Distance(LeftEyeCentre, RightEyeCentre);
-                if (eyeDistance <= 0)
-                {
-                    return false;
-                }
-
-                int confirmations = 0;
-                for (int i = 0; i < EyebrowPoints.GetLength(0); i++)
-                {
-                    // Image y grows downward, so a brow above its eye has the smaller y.
-                    var height = p[EyebrowPoints[i, 1]].y - p[EyebrowPoints[i, 0]].y;
-                    if (height / eyeDistance > EyebrowThreshold)
-                    {
-                        confirmations++;
-                    }
-                }
-
-                return confirmations >= MinEyebrowConfirmations;
+                // Image y grows downward, so a brow above its eye has the smaller y.
+                return IsEyebrowGestureEnabled &&
+                    Confirmations(EyebrowPoints, EyebrowThreshold, (p, brow, eye) => p[eye].y - p[brow].y) >= MinEyebrowConfirmations;
             }
+        }
+
+        /// <summary>
+        /// How many of the point pairs measure more than the threshold, in eye distances; none
+        /// without points.
+        /// </summary>
+        private int Confirmations(int[,] pairs, float threshold, Func<Point[], int, int, double> measure)
+        {
+            var p = points;
+            if (p == null || p.Length <= 65)
+            {
+                return 0;
+            }
+
+            var eyeDistance = p.Distance(LeftEyeCentre, RightEyeCentre);
+            if (eyeDistance <= 0)
+            {
+                return 0;
+            }
+
+            int confirmations = 0;
+            for (int i = 0; i < pairs.GetLength(0); i++)
+            {
+                if (measure(p, pairs[i, 0], pairs[i, 1]) / eyeDistance > threshold)
+                {
+                    confirmations++;
+                }
+            }
+
+            return confirmations;
         }
     }
 }
