@@ -9,30 +9,12 @@ namespace UnityEngine.UI.Extensions
         public event PageSnapChange onPageChange;
 
         /// <summary>
-        /// Holds one child per page; when unset, this object's own children are the pages.
-        /// </summary>
-        public Transform PageContainer;
-
-        private int _currentPage;
-
-        private int PageCount
-        {
-            get { return (PageContainer != null ? PageContainer : transform).childCount; }
-        }
-
-        public int CurrentPage()
-        {
-            return _currentPage;
-        }
-
-        /// <summary>
-        /// Out of [0, page count) nothing happens.
+        /// The pages are this object's children; out of [0, page count) nothing happens.
         /// </summary>
         public void ChangePage(int page)
         {
-            if (page < 0 || page >= PageCount)
+            if (page < 0 || page >= transform.childCount)
                 return;
-            _currentPage = page;
             if (onPageChange != null)
                 onPageChange(page);
         }

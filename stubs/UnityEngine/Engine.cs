@@ -76,11 +76,19 @@ namespace UnityEngine
             }
         }
 
+        static void WaitForWork()
+        {
+            lock (workGate)
+                while (working > 0)
+                    Monitor.Wait(workGate);
+        }
+
         /// <summary>
         /// Forgets every object, scene, coroutine and clock reading (between tests).
         /// </summary>
         public static void Reset()
         {
+            WaitForWork();
             foreach (var go in objects)
             {
                 go.destroyed = true;
@@ -117,10 +125,7 @@ namespace UnityEngine
 
         public static void RunFrame()
         {
-            lock (workGate)
-                while (working > 0)
-                    Monitor.Wait(workGate);
-
+            WaitForWork();
             float dt = 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 30);
             Time.frameCount++;
             Time.deltaTime = dt;
