@@ -117,12 +117,6 @@ namespace UnityEngine
                 RunFrame();
         }
 
-        public static void RunFrames(int count)
-        {
-            for (int i = 0; i < count; i++)
-                RunFrame();
-        }
-
         public static void RunFrame()
         {
             WaitForWork();

@@ -93,28 +93,23 @@ namespace UnityEngine
             new WebCamDevice { name = "Camera 1", isFrontFacing = true }
         };
 
-        public string deviceName { get; }
-        public bool isPlaying { get; private set; }
         public bool didUpdateThisFrame { get; private set; }
         public int videoRotationAngle => 90;
         public bool videoVerticallyMirrored => false;
 
         public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS)
         {
-            this.deviceName = deviceName;
             width = height = 16;
         }
 
         public void Play()
         {
-            isPlaying = true;
             if (!playing.Contains(this))
                 playing.Add(this);
         }
 
         public void Stop()
         {
-            isPlaying = false;
             didUpdateThisFrame = false;
             playing.Remove(this);
         }
