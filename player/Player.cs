@@ -1,3 +1,5 @@
+// Stand-in for the Unity player (the host that loads these scripts): the console start that runs
+// the app's frames and delivers a user's taps as typed commands.
 using System;
 using CategoryAttribute = System.ComponentModel.CategoryAttribute;
 using System.Globalization;

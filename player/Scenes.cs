@@ -1,3 +1,4 @@
+// Stand-in for the Unity player's scene files: each scene of the app set up in code.
 using System;
 using System.Linq;
 using System.Reflection;
