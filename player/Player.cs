@@ -22,8 +22,15 @@ namespace MelneNia.Player
             "call Component.Method [argument] | wait seconds | camera picture | type text | touch taps\n" +
             "options | set Category/Name [= value] | show | quit";
 
+        /// <summary>
+        /// A phone held upright, its cameras on the picture.
+        /// </summary>
         public static void Start(string picture)
         {
+            Screen.width = 720;
+            Screen.height = 1280;
+            Screen.dpi = 320;
+            Screen.orientation = ScreenOrientation.Portrait;
             Engine.Reset();
             Scenes.Register();
             WebCamTexture.SourceImage = picture;

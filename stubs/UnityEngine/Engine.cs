@@ -392,10 +392,7 @@ namespace UnityEngine
                     continue;
                 }
                 bool ready = endOfFrame ? c.endOfFrame
-                    : !c.endOfFrame && (c.waitingFor is Coroutine inner ? inner.done
-                        : c.waitingFor is AsyncOperation op ? op.isDone
-                        : c.waitingFor is WaitForSeconds ? Time.time >= c.resumeAt
-                        : Time.frameCount >= c.resumeFrame);
+                    : !c.endOfFrame && (c.waitingFor is WaitForSeconds ? Time.time >= c.resumeAt : Time.frameCount >= c.resumeFrame);
                 if (ready)
                     Step(c);
             }
@@ -486,10 +483,9 @@ namespace UnityEngine
     /// </summary>
     public static class Screen
     {
-        public static int width = 720;
-        public static int height = 1280;
-        public static float dpi = 320;
-        public static ScreenOrientation orientation = ScreenOrientation.Portrait;
+        public static int width, height;
+        public static float dpi;
+        public static ScreenOrientation orientation;
     }
 
     public struct Touch

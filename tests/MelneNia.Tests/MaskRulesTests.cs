@@ -53,8 +53,13 @@ public class MaskRulesTests : IDisposable
         return mask;
     }
 
+    /// <summary>
+    /// The camera a scene has, on a phone's 720 x 1280 screen.
+    /// </summary>
     private static void MainCamera()
     {
+        Screen.width = 720;
+        Screen.height = 1280;
         var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
         camera.transform.position = new Vector3(0, 0, -10);
     }
