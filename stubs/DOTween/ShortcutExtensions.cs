@@ -8,10 +8,7 @@ namespace DG.Tweening
     {
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
         {
-            Vector3 start = Vector3.zero;
-            return new Tweener(target, duration,
-                () => start = target.position,
-                e => target.position = Vector3.LerpUnclamped(start, endValue, e));
+            return To(target, duration, () => target.position, v => target.position = v, endValue);
         }
 
         /// <summary>
@@ -32,10 +29,7 @@ namespace DG.Tweening
 
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration)
         {
-            Vector3 start = Vector3.one;
-            return new Tweener(target, duration,
-                () => start = target.localScale,
-                e => target.localScale = Vector3.LerpUnclamped(start, endValue, e));
+            return To(target, duration, () => target.localScale, v => target.localScale = v, endValue);
         }
 
         /// <summary>
@@ -43,26 +37,31 @@ namespace DG.Tweening
         /// </summary>
         public static Tweener DORotate(this Transform target, Vector3 endValue, float duration)
         {
-            Vector3 start = Vector3.zero, change = Vector3.zero;
-            return new Tweener(target, duration,
-                () =>
-                {
-                    start = target.eulerAngles;
-                    change = ShortestChange(start, endValue);
-                },
-                e => target.rotation = Quaternion.Euler(start + change * e));
+            return To(target, duration, () => target.eulerAngles, v => target.eulerAngles = v,
+                endValue, ShortestChange);
         }
 
         public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration)
         {
-            Vector3 start = Vector3.zero, change = Vector3.zero;
+            return To(target, duration, () => target.localEulerAngles, v => target.localEulerAngles = v,
+                endValue, ShortestChange);
+        }
+
+        /// <summary>
+        /// Reads the start when the tween starts playing and goes from it by the change towards
+        /// endValue (straight there unless change is given).
+        /// </summary>
+        private static Tweener To(Transform target, float duration, System.Func<Vector3> get, System.Action<Vector3> set,
+            Vector3 endValue, System.Func<Vector3, Vector3, Vector3> change = null)
+        {
+            Vector3 start = Vector3.zero, delta = Vector3.zero;
             return new Tweener(target, duration,
                 () =>
                 {
-                    start = target.localEulerAngles;
-                    change = ShortestChange(start, endValue);
+                    start = get();
+                    delta = change != null ? change(start, endValue) : endValue - start;
                 },
-                e => target.localRotation = Quaternion.Euler(start + change * e));
+                e => set(start + delta * e));
         }
 
         private static Vector3 ShortestChange(Vector3 from, Vector3 to)

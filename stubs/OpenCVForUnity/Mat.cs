@@ -32,34 +32,21 @@ namespace OpenCVForUnity
             nativeObj = Native.Check(handle);
         }
 
-        public int rows()
+        private (int rows, int cols, int type) Info()
         {
             Native.Check(Native.cvshim_mat_info(nativeObj, out int rows, out int cols, out int type));
-            return rows;
+            return (rows, cols, type);
         }
 
-        public int cols()
-        {
-            Native.Check(Native.cvshim_mat_info(nativeObj, out int rows, out int cols, out int type));
-            return cols;
-        }
-
-        public int type()
-        {
-            Native.Check(Native.cvshim_mat_info(nativeObj, out int rows, out int cols, out int type));
-            return type;
-        }
-
-        public long total()
-        {
-            Native.Check(Native.cvshim_mat_info(nativeObj, out int rows, out int cols, out int type));
-            return (long)rows * cols;
-        }
+        public int rows() => Info().rows;
+        public int cols() => Info().cols;
+        public int type() => Info().type;
+        public long total() => (long)Info().rows * Info().cols;
 
         public Size size()
         {
-            Native.Check(Native.cvshim_mat_info(nativeObj, out int rows, out int cols, out int type));
-            return new Size(cols, rows);
+            var info = Info();
+            return new Size(info.cols, info.rows);
         }
 
         public Mat clone()
@@ -117,6 +104,33 @@ namespace OpenCVForUnity
             {
                 Native.Check(Native.cvshim_mat_read(nativeObj, p, (nuint)bytes.Length));
             }
+        }
+
+        /// <summary>Makes this an n x 1 Mat of two-channel points of type; none leaves it empty.</summary>
+        internal void WritePoints<T>(Point[] a, int type, Func<double, T> cast) where T : unmanaged
+        {
+            if (a == null || a.Length == 0)
+            {
+                return;
+            }
+            var v = new T[a.Length * 2];
+            for (int i = 0; i < a.Length; i++)
+            {
+                v[2 * i] = cast(a[i].x);
+                v[2 * i + 1] = cast(a[i].y);
+            }
+            Write<T>(a.Length, 1, type, v);
+        }
+
+        internal Point[] ReadPoints<T>(int type) where T : unmanaged
+        {
+            var v = ReadVector<T>(type);
+            var a = new Point[v.Length / 2];
+            for (int i = 0; i < a.Length; i++)
+            {
+                a[i] = new Point(Convert.ToDouble(v[2 * i]), Convert.ToDouble(v[2 * i + 1]));
+            }
+            return a;
         }
 
         /// <summary>All channel values of an n x 1 vector Mat of the expected type.</summary>
@@ -178,29 +192,10 @@ namespace OpenCVForUnity
     {
         public MatOfPoint(params Point[] a)
         {
-            if (a == null || a.Length == 0)
-            {
-                return;
-            }
-            var v = new int[a.Length * 2];
-            for (int i = 0; i < a.Length; i++)
-            {
-                v[2 * i] = (int)a[i].x;
-                v[2 * i + 1] = (int)a[i].y;
-            }
-            Write<int>(a.Length, 1, CvType.CV_32SC2, v);
+            WritePoints(a, CvType.CV_32SC2, c => (int)c);
         }
 
-        public Point[] toArray()
-        {
-            var v = ReadVector<int>(CvType.CV_32SC2);
-            var a = new Point[v.Length / 2];
-            for (int i = 0; i < a.Length; i++)
-            {
-                a[i] = new Point(v[2 * i], v[2 * i + 1]);
-            }
-            return a;
-        }
+        public Point[] toArray() => ReadPoints<int>(CvType.CV_32SC2);
     }
 
     public class MatOfPoint2f : Mat
@@ -212,29 +207,10 @@ namespace OpenCVForUnity
 
         public void fromArray(params Point[] a)
         {
-            if (a == null || a.Length == 0)
-            {
-                return;
-            }
-            var v = new float[a.Length * 2];
-            for (int i = 0; i < a.Length; i++)
-            {
-                v[2 * i] = (float)a[i].x;
-                v[2 * i + 1] = (float)a[i].y;
-            }
-            Write<float>(a.Length, 1, CvType.CV_32FC2, v);
+            WritePoints(a, CvType.CV_32FC2, c => (float)c);
         }
 
-        public Point[] toArray()
-        {
-            var v = ReadVector<float>(CvType.CV_32FC2);
-            var a = new Point[v.Length / 2];
-            for (int i = 0; i < a.Length; i++)
-            {
-                a[i] = new Point(v[2 * i], v[2 * i + 1]);
-            }
-            return a;
-        }
+        public Point[] toArray() => ReadPoints<float>(CvType.CV_32FC2);
     }
 
     public class MatOfPoint3f : Mat
