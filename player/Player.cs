@@ -20,12 +20,12 @@ namespace MelneNia.Player
     {
         public const string Help =
             "call Component.Method [argument] | wait seconds | camera picture | type text | touch taps\n" +
-            "options | set Category/Name [= value] | show | quit";
+            "toggle Name on|off | options | set Category/Name [= value] | show | quit";
 
         /// <summary>
-        /// A phone held upright, its cameras on the picture.
+        /// A phone held upright, its cameras on the picture, the first scene loading.
         /// </summary>
-        public static void Start(string picture)
+        public static void Start(string picture, string scene = "Boot")
         {
             Screen.width = 720;
             Screen.height = 1280;
@@ -34,20 +34,19 @@ namespace MelneNia.Player
             Engine.Reset();
             Scenes.Register();
             WebCamTexture.SourceImage = picture;
-            SceneManager.LoadScene("Boot");
+            SceneManager.LoadScene(scene);
             Engine.RunFrame();
         }
 
         public static int Main(string[] args)
         {
-            if (args.Length != 1)
+            if (args.Length < 1 || args.Length > 2 || !Readable(args[0]))
             {
-                Console.WriteLine("usage: Player picture.jpg\n" + Help);
+                Console.WriteLine("usage: Player picture.jpg [first scene]\n" + Help);
                 return 2;
             }
-            Start(args[0]);
-            string line;
-            while ((line = Console.ReadLine()) != null && Execute(line)) { }
+            Start(args[0], args.Length > 1 ? args[1] : "Boot");
+            while (Execute(Console.ReadLine() ?? "quit")) { }
             return 0;
         }
 
@@ -64,12 +63,13 @@ namespace MelneNia.Player
             {
                 switch (words[0])
                 {
-                    case "quit": return false;
+                    case "quit": PlayerPrefs.Save(); return false;
                     case "wait": Engine.RunSeconds(float.Parse(rest, CultureInfo.InvariantCulture)); return true;
                     case "call": Call(rest); break;
-                    case "camera": WebCamTexture.SourceImage = rest; break;
+                    case "camera": if (Readable(rest)) WebCamTexture.SourceImage = rest; break;
                     case "type": Focused().text = rest; break;
                     case "touch": Input.touches = new[] { new Touch { tapCount = int.Parse(rest) } }; break;
+                    case "toggle": SetToggle(rest); break;
                     case "options": ListOptions(); return true;
                     case "set": SetOption(rest); break;
                     case "show": Show(); return true;
@@ -101,6 +101,37 @@ namespace MelneNia.Player
                 typeof(BaseEventData).IsAssignableFrom(p.ParameterType) ? new PointerEventData(EventSystem.current)
                 : Convert.ChangeType(parts[1], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
             method.Invoke(component, arguments);
+        }
+
+        /// <summary>
+        /// A picture the cameras can show; else a "! " line.
+        /// </summary>
+        static bool Readable(string picture)
+        {
+            try
+            {
+                OpenCVForUnity.ImageFile.Read(picture, out _, out _);
+                return true;
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("! " + picture + ": " + e.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Turns a live Toggle, which tells its listeners as a tap does.
+        /// </summary>
+        static void SetToggle(string command)
+        {
+            int space = command.LastIndexOf(' ');
+            string name = command.Substring(0, Math.Max(space, 0)), state = command.Substring(space + 1);
+            if (state != "on" && state != "off")
+                throw new ArgumentException("toggle Name on|off");
+            var toggle = Engine.Objects.Where(g => g.activeInHierarchy && g.name == name).Select(g => g.GetComponent<Toggle>())
+                .FirstOrDefault(t => t != null) ?? throw new ArgumentException("no live toggle " + name);
+            toggle.isOn = state == "on";
         }
 
         static InputField Focused() =>
@@ -147,8 +178,8 @@ namespace MelneNia.Player
         }
 
         /// <summary>
-        /// What the screen would show: the loaded scenes' objects with active state, position and
-        /// scale, and each label's text.
+        /// What the screen would show: the loaded scenes' objects with active state, position,
+        /// scale and rotation (Euler angles), and each label's text.
         /// </summary>
         static void Show()
         {
@@ -160,8 +191,8 @@ namespace MelneNia.Player
         static void Show(Transform t, string indent)
         {
             var text = t.GetComponent<Text>();
-            Console.WriteLine("{0}{1} [{2}] position {3} scale {4}{5}", indent, t.name, t.gameObject.activeSelf ? "active" : "inactive",
-                t.position, t.localScale, text != null ? " text \"" + text.text + "\"" : string.Empty);
+            Console.WriteLine("{0}{1} [{2}] position {3} scale {4} rotation {5}{6}", indent, t.name, t.gameObject.activeSelf ? "active" : "inactive",
+                t.position, t.localScale, t.rotation.eulerAngles, text != null ? " text \"" + text.text + "\"" : string.Empty);
             for (int i = 0; i < t.childCount; i++)
                 Show(t.GetChild(i), indent + "  ");
         }

@@ -31,6 +31,7 @@ namespace MelneNia.Player
             Engine.RegisterScene("TOS", () => CameraQuad<TOSController>());
             Engine.RegisterScene("Tutorial", Tutorial);
             Engine.RegisterScene("NorbenoApp", NorbenoApp);
+            Engine.RegisterScene("NextNorbenoApp", () => CameraQuad<NextNorbenoApp>());
             Engine.RegisterScene("AlternateTOS", AlternateTOS);
             Engine.RegisterScene("Screenshot", Screenshot);
             foreach (var type in Characters)
@@ -75,6 +76,7 @@ namespace MelneNia.Player
             tutorial.StartCaption = Child(canvas, "Start Caption");
             tutorial.StartCaption.SetActive(false);
             tutorial.LastPage = Child<Toggle>(canvas, "Last Page");
+            tutorial.LastPage.onValueChanged.AddListener(_ => tutorial.OnPageSelected());
             tutorial.Mouth = Child<Image>(canvas, "Mouth");
             tutorial.Eyebrow = Child<Image>(canvas, "Eyebrow");
         }

@@ -89,11 +89,9 @@ public class JoinedPartsTests
     [Fact]
     public void NextNorbenoAppFindsTheFace()
     {
-        Engine.Reset();
-        WebCamTexture.SourceImage = Face;
-        new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
-        var quad = new GameObject("Quad", typeof(Renderer), typeof(NextNorbenoApp));
+        Player.Start(Face, "NextNorbenoApp");
         Engine.RunSeconds(1);
+        var quad = GameObject.Find("Quad");
 
         var tracked = typeof(NextNorbenoApp).GetField("lastTrackStatus", BindingFlags.Instance | BindingFlags.NonPublic);
         Assert.True((bool)tracked.GetValue(quad.GetComponent<NextNorbenoApp>()));

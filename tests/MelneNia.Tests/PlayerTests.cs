@@ -93,14 +93,11 @@ namespace MelneNia.Tests
             Run("wait 0.3", "call TOSController.OnTOSAccepted");
             var skip = GameObject.Find("Skip Caption");
             var start = Engine.Objects.First(g => g.name == "Start Caption");
-            var lastPage = GameObject.Find("Last Page").GetComponent<Toggle>();
 
-            lastPage.isOn = true;
-            Run("call TutorialController.OnPageSelected");
+            Run("toggle Last Page on");
             Assert.True(start.activeSelf);
             Assert.False(skip.activeSelf);
-            lastPage.isOn = false;
-            Run("call TutorialController.OnPageSelected");
+            Run("toggle Last Page off");
             Assert.False(start.activeSelf);
             Assert.True(skip.activeSelf);
 
