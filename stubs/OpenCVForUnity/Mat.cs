@@ -2,6 +2,7 @@
 // the shim (see Native.cs). The MatOf* classes hold n x 1 Mats of OpenCV's vector types.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace OpenCVForUnity
@@ -41,7 +42,11 @@ namespace OpenCVForUnity
         public int rows() => Info().rows;
         public int cols() => Info().cols;
         public int type() => Info().type;
-        public long total() => (long)Info().rows * Info().cols;
+        public long total()
+        {
+            var info = Info();
+            return (long)info.rows * info.cols;
+        }
 
         public Size size()
         {
@@ -106,20 +111,14 @@ namespace OpenCVForUnity
             }
         }
 
-        /// <summary>Makes this an n x 1 Mat of two-channel points of type; none leaves it empty.</summary>
-        internal void WritePoints<T>(Point[] a, int type, Func<double, T> cast) where T : unmanaged
+        /// <summary>Makes this an n x 1 Mat of type, each item's channel values one element; none leaves it empty.</summary>
+        internal void WriteVector<TItem, T>(TItem[] a, int type, Func<TItem, T[]> channels) where T : unmanaged
         {
             if (a == null || a.Length == 0)
             {
                 return;
             }
-            var v = new T[a.Length * 2];
-            for (int i = 0; i < a.Length; i++)
-            {
-                v[2 * i] = cast(a[i].x);
-                v[2 * i + 1] = cast(a[i].y);
-            }
-            Write<T>(a.Length, 1, type, v);
+            Write<T>(a.Length, 1, type, a.SelectMany(channels).ToArray());
         }
 
         internal Point[] ReadPoints<T>(int type) where T : unmanaged
@@ -136,7 +135,7 @@ namespace OpenCVForUnity
         /// <summary>All channel values of an n x 1 vector Mat of the expected type.</summary>
         internal T[] ReadVector<T>(int expectedType) where T : unmanaged
         {
-            Native.Check(Native.cvshim_mat_info(nativeObj, out int rows, out int cols, out int type));
+            var (rows, cols, type) = Info();
             if ((long)rows * cols == 0)
             {
                 return new T[0];
@@ -156,19 +155,7 @@ namespace OpenCVForUnity
     {
         public MatOfRect(params Rect[] a)
         {
-            if (a == null || a.Length == 0)
-            {
-                return;
-            }
-            var v = new int[a.Length * 4];
-            for (int i = 0; i < a.Length; i++)
-            {
-                v[4 * i] = a[i].x;
-                v[4 * i + 1] = a[i].y;
-                v[4 * i + 2] = a[i].width;
-                v[4 * i + 3] = a[i].height;
-            }
-            Write<int>(a.Length, 1, CvType.CV_32SC4, v);
+            WriteVector(a, CvType.CV_32SC4, r => new[] { r.x, r.y, r.width, r.height });
         }
 
         public Rect[] toArray()
@@ -192,7 +179,7 @@ namespace OpenCVForUnity
     {
         public MatOfPoint(params Point[] a)
         {
-            WritePoints(a, CvType.CV_32SC2, c => (int)c);
+            WriteVector(a, CvType.CV_32SC2, p => new[] { (int)p.x, (int)p.y });
         }
 
         public Point[] toArray() => ReadPoints<int>(CvType.CV_32SC2);
@@ -207,7 +194,7 @@ namespace OpenCVForUnity
 
         public void fromArray(params Point[] a)
         {
-            WritePoints(a, CvType.CV_32FC2, c => (float)c);
+            WriteVector(a, CvType.CV_32FC2, p => new[] { (float)p.x, (float)p.y });
         }
 
         public Point[] toArray() => ReadPoints<float>(CvType.CV_32FC2);
@@ -217,18 +204,7 @@ namespace OpenCVForUnity
     {
         public MatOfPoint3f(params Point3[] a)
         {
-            if (a == null || a.Length == 0)
-            {
-                return;
-            }
-            var v = new float[a.Length * 3];
-            for (int i = 0; i < a.Length; i++)
-            {
-                v[3 * i] = (float)a[i].x;
-                v[3 * i + 1] = (float)a[i].y;
-                v[3 * i + 2] = (float)a[i].z;
-            }
-            Write<float>(a.Length, 1, CvType.CV_32FC3, v);
+            WriteVector(a, CvType.CV_32FC3, p => new[] { (float)p.x, (float)p.y, (float)p.z });
         }
     }
 
