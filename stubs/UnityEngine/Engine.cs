@@ -521,7 +521,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Kept in a file, one "key=type:value" line each; FilePath can point elsewhere (tests).
+    /// Kept in a file, one "key=value" line each; FilePath can point elsewhere (tests).
     /// </summary>
     public static class PlayerPrefs
     {
