@@ -14,7 +14,10 @@ namespace OpenCVForUnity
             "/usr/share/opencv4/lbpcascades"
         };
 
-        /// <summary>The full path of a cascade where Debian's opencv-data puts it; "" when it is not there.</summary>
+        /// <summary>
+        /// The full path of a cascade in Debian's opencv-data folders, where the README's install
+        /// also copies node-opencv's MCS eye cascades; "" when it is not there.
+        /// </summary>
         public static string getFilePath(string filepath)
         {
             if (!string.IsNullOrEmpty(filepath))

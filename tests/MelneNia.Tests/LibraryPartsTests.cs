@@ -176,6 +176,21 @@ public class LibraryPartsTests
         {
             EyeRecognizer.CropToEyes = false;
         }
+
+        // Each database's cascade is there and finds an eye.
+        try
+        {
+            foreach (EyeDatabase database in Enum.GetValues(typeof(EyeDatabase)))
+            {
+                EyeRecognizer.DatabaseToUse = database;
+                recognizer.Prepare();
+                Assert.True(recognizer.NumberOfEyesInMat(face, whole) >= 1, database + " finds no eye");
+            }
+        }
+        finally
+        {
+            EyeRecognizer.DatabaseToUse = EyeDatabase.EyeTree;
+        }
     }
 
     [Fact]
