@@ -79,6 +79,7 @@ namespace MelneNia
                 // Each pyramid step scales the image by 1/1.05; a candidate needs 4 neighbouring
                 // hits to count.
                 classifier.detectMultiScale(imageROI, eyes, 1.05, 4, 6, MinSize, MaxSize);
+                imageROI.Dispose();
             }
             else
             {

@@ -145,7 +145,7 @@ namespace MelneNia
 
 			// Before its first real frame, WebCamTexture reports a placeholder size of 16 or less,
 			// so width and height are read only after this loop.
-			while (!webCamTexture.didUpdateThisFrame && webCamTexture.width <= 16) {
+			while (!webCamTexture.didUpdateThisFrame || webCamTexture.width <= 16) {
 				webCamTexture.GetPixels32 ();
 				yield return new WaitForEndOfFrame ();
 			}
@@ -200,7 +200,7 @@ namespace MelneNia
 		/// </summary>
 		private void updateLayout()
 		{   //  Set the texture so that it is unmirrored and faces upwards.
-			gameObject.transform.localRotation = new Quaternion(0,0,0,0);
+			gameObject.transform.localRotation = Quaternion.identity;
 			gameObject.transform.localScale = new Vector3(webCamTexture.width, webCamTexture.height, 1);
 
 			Vector3 pos = gameObject.transform.localPosition;

@@ -267,6 +267,11 @@ namespace MelneNia {
                 faceFrameData.facePosition = faces.toList()[0];
             }
 
+            // This buffer's mats are from two frames ago, and nothing reads them any more.
+            if (faceFrameData.rgbaMat != null) {
+                faceFrameData.rgbaMat.Dispose();
+                faceFrameData.grayMat.Dispose();
+            }
             faceFrameData.rgbaMat = rgbaMat.clone();
             faceFrameData.grayMat = grayMat.clone();
 
@@ -280,8 +285,9 @@ namespace MelneNia {
             Debug.Log("Feature Detection Start");
             DoFeatureDetection(faceFrameData, prevFaceFrameData);
 
-            // A new Texture2D is created on each debug frame; it shows the transposed image,
-            // height by width.
+            // A new Texture2D is created on each debug frame, in place of this buffer's old one; it
+            // shows the transposed image, height by width.
+            Destroy(this.faceFrameData.texture);
             this.faceFrameData.texture = new Texture2D(cvHeight, cvWidth, TextureFormat.ARGB32, false);
             Utils.fastMatToTexture2D(this.faceFrameData.rgbaMat, this.faceFrameData.texture);
 
@@ -614,6 +620,7 @@ namespace MelneNia {
                 }
 
                 webCamTexture.Stop();
+                Destroy(webCamTexture);
                 initDone = false;
 
                 rgbaMat.Dispose();
@@ -703,7 +710,7 @@ namespace MelneNia {
         }
 
         void updateLayout() {
-            gameObject.transform.localRotation = new Quaternion(0, 0, 0, 0);
+            gameObject.transform.localRotation = Quaternion.identity;
 
             gameObject.transform.localScale = new Vector3(
 				webCamTexture.width,
@@ -931,7 +938,9 @@ namespace MelneNia {
 
             faceTracker.reset();
 
-            while(!stopARLoop) {
+            // A detection still running on the pool keeps the loop going until its continuation
+            // has run, so init never disposes the mats or resets the tracker under it.
+            while(!stopARLoop || currentPhase == ARPhase.WaitingForDetection) {
                 // No frames are processed while no character scene is loaded, because there is no
                 // mask to place.
                 if (CurrentCharacterHolder == null) {
@@ -1002,10 +1011,15 @@ namespace MelneNia {
         }
 
         /// <summary>
-        /// This reads the first tracked face only. It expects getPoints() to hold at least one
-        /// entry after track, and the array is reused while the point count stays the same.
+        /// This reads the first tracked face only, and leaves the points as they are while no face
+        /// has been added since the tracker was reset. The array is reused while the point count
+        /// stays the same.
         /// </summary>
         void RescalePoints() {
+            if (faceTracker.getPoints().Count == 0) {
+                return;
+            }
+
             var points = faceTracker.getPoints()[0];
 
             if (scaledPoints == null || scaledPoints.Length != points.Length) {

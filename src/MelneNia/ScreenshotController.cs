@@ -106,6 +106,7 @@ namespace MelneNia
 
 		public void FinishedAddText(){
 			if(requiresScroll){
+				requiresScroll = false;
 				var sequence = DOTween.Sequence();
 				sequence.Append (_scrollableContent.transform.DOMoveY (positionBeforeScrolling, 0.25f).SetEase(Ease.InOutCubic));
 				sequence.SetAutoKill (true);
@@ -157,6 +158,7 @@ namespace MelneNia
 			tex2D.ReadPixels (new Rect (0, 0, rTexture.width, rTexture.height), 0, 0);
 			tex2D.Apply ();
 			Camera.main.targetTexture = null;
+			Destroy (rTexture);
 
 			//show again
 			_mainCanvas.enabled = true;

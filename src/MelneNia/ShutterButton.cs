@@ -117,6 +117,7 @@ namespace MelneNia
 			//show again
 			uiCamera.SetActive (true);
 			Camera.main.targetTexture = null;
+			Destroy (rTexture);
 
 			var screenshotInfo = GameObject.Find ("Screenshot Texture").GetComponent<ScreenshotInformation>();
 			screenshotInfo.screenshot = tex2D;

@@ -127,7 +127,7 @@ namespace MelneNia {
         private void UpdateLayout(GameObject gameObject, OnCameraConfiguredHandler completioHandler) {
             var userCamera = UserCamera;
 
-            gameObject.transform.localRotation = new Quaternion(0f, 0f, 0f, 0f);
+            gameObject.transform.localRotation = Quaternion.identity;
             gameObject.transform.localScale = new Vector3(userCamera.width, userCamera.height, 1f);
 
             if (userCamera.videoRotationAngle == 90) {
@@ -155,6 +155,10 @@ namespace MelneNia {
             // An orthographic size is half the visible height, so scaleY 640 gives 320 and the
             // picture fills the view vertically.
             Camera.main.orthographicSize = scaleY / 2;
+
+            if (completioHandler != null) {
+                completioHandler.OnCameraConfigured();
+            }
         }
 
         public interface OnCameraConfiguredHandler {

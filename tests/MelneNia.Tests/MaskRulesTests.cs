@@ -192,6 +192,22 @@ public class MaskRulesTests : IDisposable
         kratos.PrepareAnimation(CharacterAnimationType.MouthOpenAnimation);
         Assert.NotNull(GameObject.Find("PrefabAnimation02(Clone)"));
         Assert.Null(GameObject.Find("PrefabAnimation01(Clone)"));
+
+        // Homer's skate passes once, on the frames the app updates the animation, and goes.
+        Engine.Reset();
+        MainCamera();
+        var homer = Rig(typeof(HomerSimpson));
+        var face = Face(80, 160, 200, 200);
+        homer.AddMask(face, 480, 360, 1);
+        var skating = (IAnimationSupport)homer;
+        skating.PrepareAnimation(CharacterAnimationType.EyesOpenAnimation);
+        while (skating.IsAnimationRunning)
+        {
+            skating.UpdateAnimation(face);
+            Assert.True(Engine.Objects.Count(g => g.name == "Skate(Clone)") <= 1);
+            Engine.RunFrame();
+        }
+        Assert.Null(GameObject.Find("Skate(Clone)"));
     }
 
     private static Point[] Moved(Point[] face, double dy, params int[] indices)

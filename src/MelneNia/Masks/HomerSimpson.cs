@@ -219,7 +219,7 @@ namespace MelneNia.Masks
 			var maskScale = new Vector3(scale, scale, 1);
 
 			// Only true on the first call; later frames just keep the doh face on the nose until
-			// HideDoh clears it.
+			// HideDoh clears it and ends the skate run.
 			if (currentAnimation == null)
 			{
 				Transform doh = Instantiate(DohFace);
@@ -248,7 +248,7 @@ namespace MelneNia.Masks
 					.Join(SkateNode.DORotate(new Vector3(0f, 0f, 0f), 1f).SetEase(Ease.OutCubic))
 					.AppendCallback(DisplayDoh)
 					.Append(SkateNode.DOMove(new Vector3((width * 1.5f), (halfHeight * 1.25f), 10), 1f).SetEase(Ease.InCubic))
-					.Join(SkateNode.DORotate(new Vector3(0f, 0f, -Mathf.PI), 1f).SetEase(Ease.InCubic))
+					.Join(SkateNode.DORotate(new Vector3(0f, 0f, -180f), 1f).SetEase(Ease.InCubic))
 					.AppendCallback(HideDoh)
 					.AppendInterval(1.5f)
 					.SetAutoKill(true);
@@ -293,11 +293,12 @@ namespace MelneNia.Masks
 			if (currentAnimation != null)
 			{
 				currentAnimation.gameObject.SetActive(false);
-				// Clearing currentAnimation lets the next UpdateAnimation pass instantiate another
-				// doh face while the skate flag is still set.
 				Destroy(currentAnimation.gameObject);
 				currentAnimation = null;
 			}
+
+			// The skate has passed: the frames left until StopAnimations start no second one.
+			isSkateAnimation = false;
 		}
 
 		private void updateDonut(Point[] points)

@@ -59,13 +59,13 @@ namespace MelneNia.Masks
                 Mask.MoveTo(position);
                 Mask.ScaleTo(scaleVector);
 
-                // Without tweening the rotation is added every frame rather than set; tweened
-                // rotation uses local or world space depending on useLocalRotation.
+                // Without tweening the rotation is set at once; tweened rotation uses local or world
+                // space depending on useLocalRotation.
                 if (useRotation)
                 {
                     if(!useTweenRotation)
                     {
-                        Mask.Rotate(SimplePositioner.rotation);
+                        Mask.eulerAngles = SimplePositioner.rotation;
                     }
                     else
                     if(useLocalRotation)

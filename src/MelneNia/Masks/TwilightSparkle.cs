@@ -171,7 +171,11 @@ namespace MelneNia.Masks
             if (video != null)
                 Object.Destroy(video.gameObject);
 
+            if (mic != null)
+                Object.Destroy(mic.gameObject);
+
             video = null;
+            mic = null;
         }
     }
 }
