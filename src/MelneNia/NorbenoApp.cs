@@ -1016,11 +1016,12 @@ namespace MelneNia {
         /// stays the same.
         /// </summary>
         void RescalePoints() {
-            if (faceTracker.getPoints().Count == 0) {
+            var trackedFaces = faceTracker.getPoints();
+            if (trackedFaces.Count == 0) {
                 return;
             }
 
-            var points = faceTracker.getPoints()[0];
+            var points = trackedFaces[0];
 
             if (scaledPoints == null || scaledPoints.Length != points.Length) {
                 scaledPoints = new Point[points.Length];
