@@ -72,9 +72,9 @@ namespace MelneNia.Masks
             if (hatNode == null) {
                 // First frame places the items directly; easing from the prefab's own position
                 // would make them slide in from elsewhere.
-                hatNode = (Transform)Instantiate (Hat);
-                rightCheekNode = (Transform)Instantiate (RightCheek);
-                leftCheekNode = (Transform)Instantiate (LeftCheek);
+                hatNode = Instantiate (Hat);
+                rightCheekNode = Instantiate (RightCheek);
+                leftCheekNode = Instantiate (LeftCheek);
 
                 hatNode.position = MakeVector (points.Nose ());
                 rightCheekNode.position = MakeVector (points.RightCheek ());
@@ -239,8 +239,8 @@ namespace MelneNia.Masks
             if (LeftEyeNode == null) {
                 HeartsNode = this.PlayVideo (Hearts, "TopCenter");
 
-                LeftEyeNode = (Transform)Instantiate (LeftEye);
-                RightEyeNode = (Transform)Instantiate (RightEye);
+                LeftEyeNode = Instantiate (LeftEye);
+                RightEyeNode = Instantiate (RightEye);
 
                 LeftEyeNode.position = leftEyeNodePosition;
                 RightEyeNode.position = rightEyeNodePosition;

@@ -58,7 +58,7 @@ namespace MelneNia.Masks
 
             // Example: Modify position of a mask item
             if (hatNode == null) {
-                hatNode = (Transform)Instantiate (Hat);
+                hatNode = Instantiate (Hat);
                 hatNode.position = MakeVector (points.Nose ());
                 hatNode.localScale = scale;
             } else {
@@ -167,7 +167,7 @@ namespace MelneNia.Masks
             // The mouth is spawned once and its animator triggered once; later frames only ease
             // position and scale.
             if (currentAnimation == null) {
-                currentAnimation = (Transform)Instantiate (Mouth);
+                currentAnimation = Instantiate (Mouth);
                 currentAnimation.GetComponent<Animator> ().SetTrigger ("babble");
                 // Landmark 66 anchors the mouth item.
                 currentAnimation.position = MakeVector (points [66]);
@@ -188,9 +188,9 @@ namespace MelneNia.Masks
             // Jake's transform marks whether this animation has started; the alternate hat is kept
             // in currentAnimation so StopAnimations removes it too.
             if (jakeAnimation == null) {
-                currentAnimation = (Transform)Instantiate (AlternateHat);
+                currentAnimation = Instantiate (AlternateHat);
 
-                Transform t = (Transform)Instantiate (Jake);
+                Transform t = Instantiate (Jake);
                 t.localScale = s;
 
                 currentAnimation.localScale = s;

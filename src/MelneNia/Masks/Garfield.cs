@@ -167,7 +167,7 @@ namespace MelneNia.Masks
 
 
             if (currentAnimation == null) {
-                currentAnimation = (Transform)Instantiate (TextBalloon);
+                currentAnimation = Instantiate (TextBalloon);
                 currentAnimation.localScale = scale;
                 currentAnimation.position = position;
             } else {
@@ -187,7 +187,7 @@ namespace MelneNia.Masks
 
             // Both animations share currentAnimation, so only one object can be shown at a time.
             if (currentAnimation == null) {
-                Transform animation = (Transform)Instantiate (MouthAnimation);
+                Transform animation = Instantiate (MouthAnimation);
                 animation.position = position;
                 animation.localScale = scale;
                 currentAnimation = animation;

@@ -239,9 +239,9 @@ namespace MelneNia.Masks
             // The hand node marks whether the hand objects exist; both eyes and the hand are
             // created together.
             if (handNode == null) {
-                leftEyeNode = (Transform)Instantiate (LeftEye);
-                rightEyeNode = (Transform)Instantiate (RightEye);
-                handNode = (Transform)Instantiate (Hand);
+                leftEyeNode = Instantiate (LeftEye);
+                rightEyeNode = Instantiate (RightEye);
+                handNode = Instantiate (Hand);
 
                 leftEyeNode.position = MakeVector (points.LeftEye ());
                 rightEyeNode.position = MakeVector (points.RightEye ());
@@ -280,14 +280,14 @@ namespace MelneNia.Masks
                 // independent of face size.
                 float zoom = Mathf.Max (Screen.width, Screen.height) / 12f;
 
-                heartsNode = (Transform)Instantiate (Hearts);
+                heartsNode = Instantiate (Hearts);
                 heartsNode.position = nosePosition;
                 heartsNode.localScale = new Vector3 (zoom, zoom, zoom);
                 // The hearts object is kept inactive and only the particle system plays visibly.
                 heartsNode.gameObject.SetActive (false);
 
                 // The particles are placed once and do not follow the face afterwards.
-                ParticlesOfHeart = (ParticleSystem)Instantiate (HeartsParticleSystem);
+                ParticlesOfHeart = Instantiate (HeartsParticleSystem);
                 ParticlesOfHeart.transform.localScale = new Vector3 (zoom, zoom, zoom);
                 ParticlesOfHeart.transform.position = nosePosition;		
                 Debug.Log ("Updated");
