@@ -523,8 +523,7 @@ namespace MelneNia {
             IsShowingCVCamera = true;
             drawDebug = true;
             CVTexture.gameObject.SetActive(true);
-            float newScale = CVScale;
-            CVTexture.transform.ScaleTo(new Vector3(newScale, newScale, newScale));
+            CVTexture.transform.ScaleTo(new Vector3(CVScale, CVScale, CVScale));
         }
 
         private void UpdateCVCamera() {
@@ -1106,8 +1105,7 @@ namespace MelneNia {
                 return;
             }
 
-            var recognizer = gestureRecognizer;
-            if (recognizer.IsMouthOpen) {
+            if (gestureRecognizer.IsMouthOpen) {
                 numberOfMouths++;
             } else {
                 numberOfMouths = 0;
@@ -1124,7 +1122,7 @@ namespace MelneNia {
                 return;
             }
 
-            if (recognizer.IsEyebrowsRaised) {
+            if (gestureRecognizer.IsEyebrowsRaised) {
                 numberOfEyebrows++;
             } else {
                 numberOfEyebrows = 0;

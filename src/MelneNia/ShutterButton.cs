@@ -47,7 +47,6 @@ namespace MelneNia
 		{
 			if (_pressTimer < _screenshotThreshold && !_isHolding) {
 				Debug.Log("Screenshot");
-				GameObject renderTextureObject = GameObject.Find("RenderTexture");
 				StartCoroutine("GenerateScreenshot");
 				ResetShutter ();
 			} else if (_pressTimer > _screenshotThreshold) {

@@ -149,9 +149,6 @@ namespace MelneNia {
                 scaleY = gameObject.transform.localScale.y;
             }
 
-            var ratioY = Screen.width / scaleX;
-            var ratioX = Screen.height / scaleY;
-
             // An orthographic size is half the visible height, so scaleY 640 gives 320 and the
             // picture fills the view vertically.
             Camera.main.orthographicSize = scaleY / 2;

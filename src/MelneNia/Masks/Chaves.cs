@@ -62,8 +62,6 @@ namespace MelneNia.Masks
 
         public override void UpdateMask(Point[] points)
         {
-            var rotation = Quaternion.identity;
-
             // One uniform scale derived from the eye landmarks, applied to x and y while z stays 1
             // so the flat prefabs keep their depth.
             float zOffset = points.ScaleBasedOnEyes();

@@ -48,11 +48,7 @@ namespace MelneNia.Masks
 
         public override void UpdateMask (Point[] points)
         {
-            var rotation = Quaternion.identity;
-
             // Eye-based scaling is used for the hat rather than ear distance.
-            var headSize = points.DistanceBetweenEars ();
-
             float zOffset = points.ScaleBasedOnEyes ();
             Vector3 scale = new Vector3 (zOffset, zOffset, 1);
 
@@ -203,14 +199,13 @@ namespace MelneNia.Masks
                 var initial = new Vector3 (width * -1.5f, halfHeight * 0.25f, 10);
                 t.position = initial;
 
-                Transform it = t;
                 Sequence sequence = DOTween.Sequence ();
                 // The flight moves in for 1 s, waits 0.7 s in total, then leaves for 1 s, which is
                 // 2.7 s and ends before the 4.5 s stop.
-                sequence.Append (it.DOMove (MakeVector (points.Nose ()), 1).SetEase (Ease.OutCubic));
+                sequence.Append (t.DOMove (MakeVector (points.Nose ()), 1).SetEase (Ease.OutCubic));
                 sequence.AppendInterval (0.5f);
                 sequence.AppendInterval (0.2f);
-                sequence.Append (it.DOMove (initial, 1).SetEase (Ease.InCubic));
+                sequence.Append (t.DOMove (initial, 1).SetEase (Ease.InCubic));
                 sequence.SetAutoKill (true);
                 jakeAnimation = t;
             } else if (currentAnimation != null) {

@@ -44,7 +44,6 @@ namespace MelneNia.Masks
             Quaternion rotation = Quaternion.identity;
             // Landmark 41 anchors the whole face image.
             Vector3 position = MakeVector (points [41].x, points [41].y);
-            float headSize = Vector3.Distance (new Vector3 ((float)points [1].x, (float)points [1].y, 0), new Vector3 ((float)points [13].x, (float)points [13].y, 0));
             float zOffset = points.ScaleBasedOnEyes ();
             Vector3 scale = new Vector3 (zOffset, zOffset, 1);
 

@@ -227,14 +227,11 @@ namespace MelneNia.Masks
             Vector3 scale = new Vector3 (animationScale, animationScale, 1);
 
             float yPosition = (float)(points[46].y + points[47].y) / 2;
-            Vector3 nosePosition = MakeVector ((points[46].x + points[47].x) / 2, yPosition);
             Vector3 rightCheekPosition = MakeVector ((points[43].x + points [13].x) / 2, yPosition);
-            Vector3 leftCheekPosition = MakeVector ((points[39].x + points[1].x) / 2, yPosition);
 
             // The hand is offset from the cheek by multiples of the 17–37 distance, so its offset
             // scales with the face.
             Vector3 HandPosition = new Vector3(rightCheekPosition.x - points.Distance(17,37)*1.1f, rightCheekPosition.y - points.Distance(17,37)*3, 0);
-            Vector3 HandPosition2 = new Vector3(leftCheekPosition.x, leftCheekPosition.y - points.Distance(46,47)*4, 0);
 
             // The hand node marks whether the hand objects exist; both eyes and the hand are
             // created together.

@@ -23,7 +23,6 @@ namespace MelneNia.Masks
 
 		public override void UpdateMask(Point[] points)
 		{
-			var quaternion = Quaternion.identity;
 			// At an eye distance of 280 the parts are scaled to 240; scale grows linearly with the
 			// eye distance.
 			float startingFaceImageDistance = (240f * (points.DistanceBetweenEyes() / 280f));

@@ -42,9 +42,6 @@ namespace MelneNia.Masks
 
 		public override void UpdateMask(Point[] points)
 		{
-			var quaternion = Quaternion.identity;
-
-			float distanceBetweenEars = points.DistanceBetweenEars();
 			float startingFaceImageDistance = points.ScaleBasedOnEyes();
 
 			var maskScale = new Vector3(startingFaceImageDistance, startingFaceImageDistance, 1);

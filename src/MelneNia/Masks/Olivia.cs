@@ -47,8 +47,6 @@ namespace MelneNia.Masks
 
         public override void UpdateMask(Point[] points)
         {
-            var rotation = Quaternion.identity;
-
             // Scale grows with eye distance: at 280 pixels apart the eyes get 240, at 140 they get
             // 120.
             var eyeScale = 240.0f * (points.DistanceBetweenEyes() / 280.0f);
@@ -200,11 +198,10 @@ namespace MelneNia.Masks
                 crownNode.position = new Vector3(-this.width * 1.5f, this.halfHeight, 10);
                 crownNode.localScale = desiredScale;
                 
-                var target = crownNode;
                 var sequence = DOTween.Sequence();
-                sequence.Append(target.DOMove(desiredPosition, 1.0f).SetEase(Ease.OutQuint));
+                sequence.Append(crownNode.DOMove(desiredPosition, 1.0f).SetEase(Ease.OutQuint));
                 sequence.AppendInterval(1.2f);
-                sequence.Append(target.DOMove(new Vector3(this.width * 1.5f, this.halfHeight, 10), 1.0f).SetEase(Ease.InQuint));
+                sequence.Append(crownNode.DOMove(new Vector3(this.width * 1.5f, this.halfHeight, 10), 1.0f).SetEase(Ease.InQuint));
                 sequence.AppendInterval(1.0f);
                 sequence.SetAutoKill(true);
 

@@ -44,14 +44,8 @@ namespace MelneNia.Masks
 
         public override void UpdateMask(Point[] points)
         {
-            var rotation = Quaternion.identity;
-            // earsDistance and rotation are computed but the placement below does not depend on
-            // them.
-            var earsDistance = points.Distance(1, 13);
             var mScaled = points.ScaleBasedOnEyes();
             var mCenter = points.MedianPoint(27, 32);
-
-            var desiredEyesScale = mScaled;
 
             if (eyesNode == null)
             {
@@ -70,7 +64,7 @@ namespace MelneNia.Masks
                 hatNode.position = MakeVector(points.Forehead());
 
                 var scaleVector = new Vector3(mScaled, mScaled, 1.0f);
-                var eyesScale = new Vector3(desiredEyesScale, desiredEyesScale, 1.0f);
+                var eyesScale = new Vector3(mScaled, mScaled, 1.0f);
 
                 this.eyesNode.localScale = eyesScale;
                 this.noseBeardAndToothNode.localScale = scaleVector;
@@ -87,7 +81,7 @@ namespace MelneNia.Masks
                 hatNode.MoveTo(MakeVector(points.Forehead()));
 
                 var scaleVector = new Vector3(mScaled, mScaled, 1.0f);
-                var eyesScale = new Vector3(desiredEyesScale, desiredEyesScale, 1.0f);
+                var eyesScale = new Vector3(mScaled, mScaled, 1.0f);
 
                 eyesNode.ScaleTo(eyesScale);
                 noseBeardAndToothNode.ScaleTo(scaleVector);
