@@ -154,7 +154,7 @@ namespace MelneNia
 			cameraHeight = webCamTexture.height;
             // Keeps the camera aspect at a fixed CV width. For example, 1280x720 with cvWidth 200
             // gives 200 * 0.5625 = 112.5, truncated to 112.
-            cvHeight = (int)(cvWidth * ((float)cameraHeight / (float)cameraWidth));
+            cvHeight = (int)(cvWidth * ((float)cameraHeight / cameraWidth));
 
 			// Set up frame information
 			currentFrame = new FrameData ();
@@ -189,7 +189,7 @@ namespace MelneNia
 
 			// Ratio of CV pixels to camera pixels. For example, 200 / 1280 = 0.15625.
 			// RescalePoints divides by it.
-			currentScale = (float)cvWidth / (float)webCamTexture.width;
+			currentScale = (float)cvWidth / webCamTexture.width;
 
 			yield break;
 		}

@@ -58,17 +58,16 @@ namespace MelneNia {
                         faceTracker.reset();
                     }
 
-                    if (_currentCharacter != null && _currentCharacter is ICharacterMask) {
-                        var oldCurrentCharacter = _currentCharacter as ICharacterMask;
-                        oldCurrentCharacter.DestroyMask();
-                        oldCurrentCharacter.Active = false;
+                    if (_currentCharacter != null) {
+                        _currentCharacter.DestroyMask();
+                        _currentCharacter.Active = false;
                         
-                        Tracker.TrackMaskExit(oldCurrentCharacter);
+                        Tracker.TrackMaskExit(_currentCharacter);
                     }
                 }
 
-                if (value != null && value is ICharacterMask && _currentCharacter != value) {
-                    Tracker.TrackMaskEnter(value as ICharacterMask);
+                if (value != null && _currentCharacter != value) {
+                    Tracker.TrackMaskEnter(value);
                 }
 
                 _currentCharacter = value;
