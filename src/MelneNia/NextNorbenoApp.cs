@@ -50,7 +50,7 @@ namespace MelneNia
 
 		private FrameData currentFrame, previousFrame;
 		private Texture2D copyOfWebCamTexture;
-		private ThreadPool tp;
+		private ThreadPool threadPool;
 
 		// Frame information 
 		int cvWidth = 200;
@@ -59,8 +59,8 @@ namespace MelneNia
 
 		// Rectangle sizes for detection
 		private float currentScale;
-		private Size smallerRect;
-		private Size largerRect;
+		private Size minFaceSize;
+		private Size maxFaceSize;
 		private bool isCVLoopStopped = true;
 
 		private bool lastTrackStatus;
@@ -173,18 +173,18 @@ namespace MelneNia
 
 			screenOrientation = Screen.orientation;
 
-			// No yield follows, so CVLoop cannot run before smallerRect and currentScale below are
+			// No yield follows, so CVLoop cannot run before minFaceSize and currentScale below are
 			// set.
 			initDone = true;
 
 			// Determine min rect (for face tracking)
-			var smallerSide = Mathf.Max(cvHeight, cvWidth);
+			var largerSide = Mathf.Max(cvHeight, cvWidth);
 			// An empty maximum size puts no upper bound on detected faces.
-			largerRect = new Size ();
+			maxFaceSize = new Size ();
 			// Minimum face size is a quarter of the larger CV side. For 200x112 that is 50x50.
-			smallerRect = new Size (
-				smallerSide * 0.25,
-				smallerSide * 0.25
+			minFaceSize = new Size (
+				largerSide * 0.25,
+				largerSide * 0.25
 			);
 
 			// Ratio of CV pixels to camera pixels. For example, 200 / 1280 = 0.15625.
@@ -234,14 +234,14 @@ namespace MelneNia
 			// runs vertically, and without one its y scale does. Any other angle leaves the size
 			// at 0.
 			if (webCamTexture.videoRotationAngle == 90 || webCamTexture.videoRotationAngle == 270) {
-				height = gameObject.transform.localScale.y;
-				width = gameObject.transform.localScale.x;
-			} else if (webCamTexture.videoRotationAngle == 0 || webCamTexture.videoRotationAngle == 180) {
-				height = gameObject.transform.localScale.x;
 				width = gameObject.transform.localScale.y;
+				height = gameObject.transform.localScale.x;
+			} else if (webCamTexture.videoRotationAngle == 0 || webCamTexture.videoRotationAngle == 180) {
+				width = gameObject.transform.localScale.x;
+				height = gameObject.transform.localScale.y;
 			}
 
-			Camera.main.orthographicSize = width / 2;
+			Camera.main.orthographicSize = height / 2;
 		}
 
 		/// <summary>
@@ -321,7 +321,7 @@ namespace MelneNia
 		/// Only the first rectangle is kept. With none, hasFace is false and facePosition is null.
 		/// </summary>
 		private void DetectFaces (Task t = null) {
-			cascade.detectMultiScale (currentFrame.grayMat, faces, 1.05, 6, 7, smallerRect, largerRect);
+			cascade.detectMultiScale (currentFrame.grayMat, faces, 1.05, 6, 7, minFaceSize, maxFaceSize);
 
 			currentFrame.hasFace = faces.rows() > 0;
 			currentFrame.facePosition = currentFrame.hasFace ? faces.toList () [0] : null; 
@@ -352,10 +352,10 @@ namespace MelneNia
 			}
 
 			for (int i = 0; i < originalPoints.Length; i++) {
-				var original_i = originalPoints [i];
+				var original = originalPoints [i];
 				scaledPoints [i] = new Point (
-					original_i.x / scale,
-					original_i.y / scale
+					original.x / scale,
+					original.y / scale
 				);
 			}
 		}
@@ -376,9 +376,9 @@ namespace MelneNia
 
 			// A single worker keeps detection tasks from overlapping on the shared mats and the
 			// static tracker.
-			if (tp == null) {
-				tp = new ThreadPool ();
-				tp.maxThreads = 1;
+			if (threadPool == null) {
+				threadPool = new ThreadPool ();
+				threadPool.maxThreads = 1;
 			}
 
 			CVPhase currentPhase = CVPhase.CopyTextures;
@@ -410,7 +410,7 @@ namespace MelneNia
 						DetectFaces ();
 						AddPoints ();
 						TrackFace ();
-					}, tp).ContinueInMainThreadWith((task) => {
+					}, threadPool).ContinueInMainThreadWith((task) => {
 						UpdateMaskPosition();
 						currentPhase = CVPhase.CopyTextures;
 					});

@@ -332,14 +332,11 @@ namespace MelneNia {
                 Debug.Log("Feature Detection with points");
 
                 // Instantiate Mouth Rectangle
-                Point pace5 = points[40];
-                Point pace7 = points[42];
+                Point bottomLeftLandmark = points[40];
+                Point topRightLandmark = points[42];
 
-                int headX = (int) pace5.x,
-                    headY = (int) pace5.y;
-                
-                var mouthBottomLeft = new Point(pace5.x, pace5.y);
-                var mouthTopRight = new Point(pace7.x, cvHeight - pace7.y);
+                var mouthBottomLeft = new Point(bottomLeftLandmark.x, bottomLeftLandmark.y);
+                var mouthTopRight = new Point(topRightLandmark.x, cvHeight - topRightLandmark.y);
                 
                 if (drawDebug) {
                     Core.rectangle(current.rgbaMat, mouthBottomLeft, mouthTopRight, new Scalar(255, 0, 255, 0), 1);
@@ -399,74 +396,73 @@ namespace MelneNia {
             if (hasPoints && !calcOpticalFlow) {
                 Debug.Log("Feature Detection with points");
 
-                // Instantiate Mouth Rectangle
-                Point pace5 = points[31];
-                Point pace7 = points[29];
+                // Eye search rectangle
+                Point eyeCentre = points[31];
 
-                int headX = (int) pace5.x,
-                    headY = (int) pace5.y;
+                int eyeX = (int) eyeCentre.x,
+                    eyeY = (int) eyeCentre.y;
 
                 // The search box is centred on point 31 and reaches out twice the distance from
                 // point 31 to point 29 in each direction. For example, a distance of 10 gives a
                 // 40x40 box.
                 var width = (int)points.Distance(31, 29);
-                var mouthBottomLeft = new Point(headX- 2 * width, headY- 2 * width);
-                var mouthTopRight = new Point(headX + 2 * width, headY + 2 * width);
+                var eyeBoxTopLeft = new Point(eyeX- 2 * width, eyeY- 2 * width);
+                var eyeBoxBottomRight = new Point(eyeX + 2 * width, eyeY + 2 * width);
                 
                 if (drawDebug) {
-                    Core.rectangle(current.rgbaMat, mouthBottomLeft, mouthTopRight, new Scalar(255, 0, 255, 0), 1);
+                    Core.rectangle(current.rgbaMat, eyeBoxTopLeft, eyeBoxBottomRight, new Scalar(255, 0, 255, 0), 1);
                 }
 
-                var maskMouth = new Mat(current.grayMat.size(), CvType.CV_8UC1);
-                maskMouth.setTo(new Scalar(0));
-                Core.rectangle(maskMouth, mouthBottomLeft, mouthTopRight, new Scalar(255), -1);
+                var maskEye = new Mat(current.grayMat.size(), CvType.CV_8UC1);
+                maskEye.setTo(new Scalar(0));
+                Core.rectangle(maskEye, eyeBoxTopLeft, eyeBoxBottomRight, new Scalar(255), -1);
 
                 if (current.hasFace) {
-                    var newMouths = new MatOfPoint();
-                    Imgproc.goodFeaturesToTrack(current.grayMat, newMouths, 20, 0.05, 3, maskMouth, 3, false, 0.04);
+                    var eyeFeatures = new MatOfPoint();
+                    Imgproc.goodFeaturesToTrack(current.grayMat, eyeFeatures, 20, 0.05, 3, maskEye, 3, false, 0.04);
 
                     Debug.LogFormat("Before Conversion = ", CvType.typeToString(current.features.type()));
-                    newMouths.convertTo(current.features, current.features.type());
-                    newMouths.convertTo(previous.features, previous.features.type());
+                    eyeFeatures.convertTo(current.features, current.features.type());
+                    eyeFeatures.convertTo(previous.features, previous.features.type());
 
                     Debug.LogFormat("After Conversion = ", CvType.typeToString(current.features.type()));
 
                     float delta = 0f;
-                    float mouthMeanHeight = (float)(mouthBottomLeft.y + mouthTopRight.y) / 2;
+                    float eyeBoxMiddle = (float)(eyeBoxTopLeft.y + eyeBoxBottomRight.y) / 2;
 
                     if (drawDebug) {
-                        if (newMouths.rows() > 0) {
-                            var pixels = newMouths.toArray();
+                        if (eyeFeatures.rows() > 0) {
+                            var pixels = eyeFeatures.toArray();
                             var col = new Scalar(255, 0, 255, 255);
                             foreach (var p in pixels) {
                                 Core.circle(current.rgbaMat, p, 2, col, -2);
-                                delta += (float)(p.y - mouthMeanHeight);
+                                delta += (float)(p.y - eyeBoxMiddle);
                             }
 
                             // SumY and NumberOfReads add up across frames, but AverageY is
                             // computed from this frame's points only.
                             SumY  += delta;
-                            NumberOfReads += newMouths.rows();
+                            NumberOfReads += eyeFeatures.rows();
 
                             if (NumberOfReads == 0) {
                                 AverageY = 0;
                             } else {
-                                AverageY = delta / newMouths.rows();
+                                AverageY = delta / eyeFeatures.rows();
                             }
 
                             var calculatedMean = AverageY;
                             var sumDev = 0f;
                             foreach (var p in pixels) {
-                                float dif = (float)(p.y - mouthMeanHeight) - calculatedMean;
+                                float dif = (float)(p.y - eyeBoxMiddle) - calculatedMean;
                                 sumDev += dif * dif;
                             }
 
                             // With a single point there is no spread, which avoids dividing by
                             // zero in the n-1 sample variance.
-                            if (newMouths.rows() == 1) {
+                            if (eyeFeatures.rows() == 1) {
                                 sumDev = 0;
                             } else {
-                                sumDev /= (newMouths.rows()- 1);
+                                sumDev /= (eyeFeatures.rows()- 1);
                             }
 
                             var calculatedStdDev = Mathf.Sqrt(sumDev);
@@ -556,11 +552,11 @@ namespace MelneNia {
             // The tracker, cascade and recognizer are static, so they are loaded once and shared
             // by every instance and every restart.
             if(faceTracker == null) {
-                string detectionFilepath = Utils.getFilePath("tracker_model.json");
-                string eyeFilepath = Utils.getFilePath("lbpcascade_frontalface.xml");
+                string modelFilepath = Utils.getFilePath("tracker_model.json");
+                string cascadeFilepath = Utils.getFilePath("lbpcascade_frontalface.xml");
 
-                var fcs = new FaceTracker(detectionFilepath);
-                var cascade = new CascadeClassifier(eyeFilepath);            
+                var fcs = new FaceTracker(modelFilepath);
+                var cascade = new CascadeClassifier(cascadeFilepath);            
 
                 faceTracker = fcs;
                 NorbenoApp.cascade = cascade;
@@ -687,13 +683,13 @@ namespace MelneNia {
                     screenOrientation = Screen.orientation;
 
                     initDone = true;
-                    // Despite its name this holds the larger side of the OpenCV image, so the
-                    // minimum face size is a quarter of it, 320 * 0.25 = 80 for a 320x180 image.
-                    int smallerSide = Mathf.Max(cvHeight, cvWidth);
+                    // The minimum face size is a quarter of the larger side of the OpenCV image,
+                    // 320 * 0.25 = 80 for a 320x180 image.
+                    int largerSide = Mathf.Max(cvHeight, cvWidth);
                     // An empty Size as the maximum leaves detectMultiScale without an upper limit
                     // on face size.
-                    largerRect = new Size();
-                    smallerRect = new Size(smallerSide * .25, smallerSide * .25);
+                    maxFaceSize = new Size();
+                    minFaceSize = new Size(largerSide * .25, largerSide * .25);
 
                     // currentScale maps camera pixels to OpenCV pixels, 320 / 1280 = 0.25 in that
                     // case; RescalePoints divides by it to map tracker points back to camera
@@ -784,8 +780,8 @@ namespace MelneNia {
 
         /* MULTITHREAD METHODS */
         // This is a pretty computationally expensive if done in the Update loop, so we move the task here.
-        static void FixMaterialOrientation(
-            Mat material,
+        static void FixMatOrientation(
+            Mat mat,
             bool isFrontFacingCamera,
             int cameraAngle)
         {
@@ -795,12 +791,12 @@ namespace MelneNia {
             if(isFrontFacingCamera) {
                 // Flips the front facing camera and sets it upright. No flipping is done for the back camera.
                 Core.flip( 
-                    material,
-                    material, 
+                    mat,
+                    mat, 
                     (cameraAngle == 0 || cameraAngle == 270) ? 1 : 0);
             } else if (cameraAngle == 180 || cameraAngle == 270){
                 // Rotates the back camera's rgbaMat appropriately
-                Core.flip(material, material, -1);
+                Core.flip(mat, mat, -1);
             }
         }
 
@@ -833,8 +829,8 @@ namespace MelneNia {
             Core.transpose(grayMat, grayMat);
         }
 
-        Size smallerRect;
-        Size largerRect;
+        Size minFaceSize;
+        Size maxFaceSize;
 
         void DetectFaces(Task t, float currentTime) {
             cascade.detectMultiScale(
@@ -843,8 +839,8 @@ namespace MelneNia {
                 1.05,
                 6,
                 7,
-                smallerRect,
-                largerRect
+                minFaceSize,
+                maxFaceSize
             );
 
             if(faces.rows() > 0) {
@@ -906,7 +902,7 @@ namespace MelneNia {
 
         Texture2D copyOfWebCamTexture;
 
-        ThreadPool tp;
+        ThreadPool threadPool;
 
         Point[] scaledPoints;
 
@@ -921,9 +917,9 @@ namespace MelneNia {
                 yield return new WaitForEndOfFrame();
             }
 
-            if(tp == null) {
-                tp = new ThreadPool();
-                tp.maxThreads = 1;
+            if(threadPool == null) {
+                threadPool = new ThreadPool();
+                threadPool.maxThreads = 1;
             }
 
             var currentPhase = ARPhase.CopyTextures;
@@ -969,7 +965,7 @@ namespace MelneNia {
                         // IsGrayMatLocked is true while grayMat is being rotated and converted;
                         // the main-thread continuation skips the debug view during that time.
                         IsGrayMatLocked = true;
-                        FixMaterialOrientation(rgbaMat, shouldUseFrontFacing, cameraAngle);
+                        FixMatOrientation(rgbaMat, shouldUseFrontFacing, cameraAngle);
                         PrepareTextures(null);
                         IsGrayMatLocked = false;
 
@@ -990,7 +986,7 @@ namespace MelneNia {
                                 positioner.RunEstimationPose(grayMat, faceTracker.getPoints()[0]);
                             }
                         }
-                    }, tp)
+                    }, threadPool)
                     .ContinueInMainThreadWith((Task task) => {
                         UpdateMaskPosition(null);
                         if(!IsGrayMatLocked) {
@@ -1195,8 +1191,8 @@ namespace MelneNia {
                 return;
             }
 
-            var ic = CurrentCharacter as IAnimationSupport;
-            if (ic.IsAnimationRunning) {
+            var animatable = CurrentCharacter as IAnimationSupport;
+            if (animatable.IsAnimationRunning) {
                 return;
             }
 
@@ -1217,7 +1213,7 @@ namespace MelneNia {
 
             Tracker.TrackAnimation(CurrentCharacter, animation);
             
-            ic.PrepareAnimation(animation);
+            animatable.PrepareAnimation(animation);
         }
     }
 }

@@ -124,7 +124,7 @@ namespace MelneNia {
         /// Update the layout of the given @GameObject to match the camera configured to texture.
         /// </summary>
         /// <param name="gameObject">game object to update to match the layout</param>
-        private void UpdateLayout(GameObject gameObject, OnCameraConfiguredHandler completioHandler) {
+        private void UpdateLayout(GameObject gameObject, OnCameraConfiguredHandler completionHandler) {
             var userCamera = UserCamera;
 
             gameObject.transform.localRotation = Quaternion.identity;
@@ -153,8 +153,8 @@ namespace MelneNia {
             // picture fills the view vertically.
             Camera.main.orthographicSize = scaleY / 2;
 
-            if (completioHandler != null) {
-                completioHandler.OnCameraConfigured();
+            if (completionHandler != null) {
+                completionHandler.OnCameraConfigured();
             }
         }
 
