@@ -64,7 +64,7 @@ namespace MelneNia.Masks
         {
             // One uniform scale derived from the eye landmarks, applied to x and y while z stays 1
             // so the flat prefabs keep their depth.
-            float zOffset = points.ScaleBasedOnEyes();
+            float faceScale = points.ScaleBasedOnEyes();
 
             // Example: Modify position of a mask item
             if (hatNode == null) {
@@ -78,7 +78,7 @@ namespace MelneNia.Masks
                 rightCheekNode.position = MakeVector (points.RightCheek ());
                 leftCheekNode.position = MakeVector (points.LeftCheek ());
 
-                var scale = new Vector3 (zOffset, zOffset, 1);
+                var scale = new Vector3 (faceScale, faceScale, 1);
 
                 hatNode.localScale = scale;
                 rightCheekNode.localScale = scale;
@@ -90,7 +90,7 @@ namespace MelneNia.Masks
                 CharacterEasing.MoveTo (rightCheekNode, MakeVector (points.RightCheek ()));
                 CharacterEasing.MoveTo (leftCheekNode, MakeVector (points.LeftCheek ()));
 
-                var scale = new Vector3 (zOffset, zOffset, 1);
+                var scale = new Vector3 (faceScale, faceScale, 1);
                 CharacterEasing.ScaleTo (hatNode, scale);
                 CharacterEasing.ScaleTo (rightCheekNode, scale);
                 CharacterEasing.ScaleTo (leftCheekNode, scale);

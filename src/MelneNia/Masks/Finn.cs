@@ -49,8 +49,8 @@ namespace MelneNia.Masks
         public override void UpdateMask (Point[] points)
         {
             // Eye-based scaling is used for the hat rather than ear distance.
-            float zOffset = points.ScaleBasedOnEyes ();
-            Vector3 scale = new Vector3 (zOffset, zOffset, 1);
+            float faceScale = points.ScaleBasedOnEyes ();
+            Vector3 scale = new Vector3 (faceScale, faceScale, 1);
 
             // Example: Modify position of a mask item
             if (hatNode == null) {

@@ -44,8 +44,8 @@ namespace MelneNia.Masks
             Quaternion rotation = Quaternion.identity;
             // Landmark 41 anchors the whole face image.
             Vector3 position = MakeVector (points [41].x, points [41].y);
-            float zOffset = points.ScaleBasedOnEyes ();
-            Vector3 scale = new Vector3 (zOffset, zOffset, 1);
+            float faceScale = points.ScaleBasedOnEyes ();
+            Vector3 scale = new Vector3 (faceScale, faceScale, 1);
 
             // Example: Modify position of a mask item
             if (faceEyesOpenNode == null) {
@@ -158,11 +158,11 @@ namespace MelneNia.Masks
         /// </summary>
         private void updateIHateMondays (Point[] points)
         {
-            var positionDiffeance = Vector3.Distance (new Vector3 ((float)points [17].x, (float)points [17].y, 0), new Vector3 ((float)points [37].x, (float)points [37].y, 0));
-            var position = MakeVector(points[18].x, points[18].y - positionDiffeance);
+            var positionDifference = Vector3.Distance (new Vector3 ((float)points [17].x, (float)points [17].y, 0), new Vector3 ((float)points [37].x, (float)points [37].y, 0));
+            var position = MakeVector(points[18].x, points[18].y - positionDifference);
 
-            float scale_percentage = points.ScaleBasedOnEyes ();
-            Vector3 scale = new Vector3 (scale_percentage, scale_percentage, 1);
+            float faceScale = points.ScaleBasedOnEyes ();
+            Vector3 scale = new Vector3 (faceScale, faceScale, 1);
 
 
             if (currentAnimation == null) {

@@ -54,7 +54,7 @@ namespace MelneNia.Masks
         {
             var rotation = Quaternion.identity;
 
-            float zOffset = points.ScaleBasedOnEyes ();
+            float faceScale = points.ScaleBasedOnEyes ();
 
             // The nose and both cheeks use the mean y of landmarks 46 and 47, so they stay on one
             // horizontal line.
@@ -66,12 +66,12 @@ namespace MelneNia.Masks
 
             // Each ear is lifted above its landmark by a per-side distance, so the ears follow
             // each side of the face separately.
-            var eyeBlowDiffeance = Vector3.Distance(new Vector3 ((float)points[17].x, (float)points[17].y, 0), new Vector3 ((float)points[37].x, (float)points[37].y, 0));
-            var eyeBlowDiffeanceRight = Vector3.Distance(new Vector3 ((float)points[31].x, (float)points[31].y, 0), new Vector3 ((float)points[23].x, (float)points[23].y, 0));
-            Vector3 leftEarPosition = MakeVector (points [18].x, points [18].y - eyeBlowDiffeance);
-            Vector3 rightEarPosition = MakeVector (points [24].x, points [24].y - eyeBlowDiffeanceRight);
+            var eyebrowDistance = Vector3.Distance(new Vector3 ((float)points[17].x, (float)points[17].y, 0), new Vector3 ((float)points[37].x, (float)points[37].y, 0));
+            var eyebrowDistanceRight = Vector3.Distance(new Vector3 ((float)points[31].x, (float)points[31].y, 0), new Vector3 ((float)points[23].x, (float)points[23].y, 0));
+            Vector3 leftEarPosition = MakeVector (points [18].x, points [18].y - eyebrowDistance);
+            Vector3 rightEarPosition = MakeVector (points [24].x, points [24].y - eyebrowDistanceRight);
 
-            Vector3 scale = new Vector3 (zOffset, zOffset, 1);
+            Vector3 scale = new Vector3 (faceScale, faceScale, 1);
 
             // Example: Modify position of a mask item
             if (noseNode == null) {
@@ -260,16 +260,16 @@ namespace MelneNia.Masks
 
         private void UpdateHearts (Point[] points)
         {
-            var eyeBlowDiffeance = Vector3.Distance(new Vector3 ((float)points[17].x, (float)points[17].y, 0), new Vector3 ((float)points[37].x, (float)points[37].y, 0));
-            var eyeBlowDiffeanceRight = Vector3.Distance(new Vector3 ((float)points[31].x, (float)points[31].y, 0), new Vector3 ((float)points[23].x, (float)points[23].y, 0));
+            var eyebrowDistance = Vector3.Distance(new Vector3 ((float)points[17].x, (float)points[17].y, 0), new Vector3 ((float)points[37].x, (float)points[37].y, 0));
+            var eyebrowDistanceRight = Vector3.Distance(new Vector3 ((float)points[31].x, (float)points[31].y, 0), new Vector3 ((float)points[23].x, (float)points[23].y, 0));
 
             // The higher of the two brow-based points is used, with the left side lifted by twice
             // its distance.
-            var rightMin = Mathf.Min ((float)(points [18].y - eyeBlowDiffeance*2), (float)(points [24].y - eyeBlowDiffeanceRight));
+            var heartsY = Mathf.Min ((float)(points [18].y - eyebrowDistance*2), (float)(points [24].y - eyebrowDistanceRight));
 
-            Vector3 nosePosition = MakeVector ((points [46].x + points [47].x) / 2, rightMin);
+            Vector3 heartsPosition = MakeVector ((points [46].x + points [47].x) / 2, heartsY);
             // z = 11 places the hearts at a fixed depth apart from the face items.
-            nosePosition.z = 11;
+            heartsPosition.z = 11;
 
             if (heartsNode == null) {
                 Debug.Log ("Displaying / updating nodes");
@@ -278,7 +278,7 @@ namespace MelneNia.Masks
                 float zoom = Mathf.Max (Screen.width, Screen.height) / 12f;
 
                 heartsNode = Instantiate (Hearts);
-                heartsNode.position = nosePosition;
+                heartsNode.position = heartsPosition;
                 heartsNode.localScale = new Vector3 (zoom, zoom, zoom);
                 // The hearts object is kept inactive and only the particle system plays visibly.
                 heartsNode.gameObject.SetActive (false);
@@ -286,7 +286,7 @@ namespace MelneNia.Masks
                 // The particles are placed once and do not follow the face afterwards.
                 ParticlesOfHeart = Instantiate (HeartsParticleSystem);
                 ParticlesOfHeart.transform.localScale = new Vector3 (zoom, zoom, zoom);
-                ParticlesOfHeart.transform.position = nosePosition;		
+                ParticlesOfHeart.transform.position = heartsPosition;		
                 Debug.Log ("Updated");
             }
         }

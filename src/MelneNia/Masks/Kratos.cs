@@ -25,9 +25,9 @@ namespace MelneNia.Masks
 		{
 			// At an eye distance of 280 the parts are scaled to 240; scale grows linearly with the
 			// eye distance.
-			float startingFaceImageDistance = (240f * (points.DistanceBetweenEyes() / 280f));
+			float faceScale = (240f * (points.DistanceBetweenEyes() / 280f));
 
-			var maskScale = new Vector3(startingFaceImageDistance, startingFaceImageDistance, 1);
+			var maskScale = new Vector3(faceScale, faceScale, 1);
 
 			if (chinNode == null)
 			{

@@ -42,9 +42,9 @@ namespace MelneNia.Masks
 
 		public override void UpdateMask(Point[] points)
 		{
-			float startingFaceImageDistance = points.ScaleBasedOnEyes();
+			float faceScale = points.ScaleBasedOnEyes();
 
-			var maskScale = new Vector3(startingFaceImageDistance, startingFaceImageDistance, 1);
+			var maskScale = new Vector3(faceScale, faceScale, 1);
 
 			bool isUpdatingScale = true;
 
@@ -64,7 +64,7 @@ namespace MelneNia.Masks
 
 			// Eyes and mouth are drawn 15% larger than the eye-based scale, e.g. a scale of 100
 			// becomes 115.
-			var recalculatedMaskScale = new Vector3(startingFaceImageDistance * 1.15f, startingFaceImageDistance * 1.15f, 1);
+			var recalculatedMaskScale = new Vector3(faceScale * 1.15f, faceScale * 1.15f, 1);
 
 			// False only on the creation frame, where parts are placed directly instead of eased
 			// from the prefab origin.
@@ -218,15 +218,15 @@ namespace MelneNia.Masks
 
 		private void UpdateMouthAndEyes(Point[] points, bool animated, bool useSmallEyes = false)
 		{
-			float startingFaceImageDistance = points.ScaleBasedOnEyes();
+			float faceScale = points.ScaleBasedOnEyes();
 
 			if(useSmallEyes)
 			{
 				// Surprised eyes are drawn at 70% size: 0.7 * 1.15 gives 0.805 of the eye scale.
-				startingFaceImageDistance *= .7f;
+				faceScale *= .7f;
 			}
 
-			var recalculatedMaskScale = new Vector3(startingFaceImageDistance * 1.15f, startingFaceImageDistance * 1.15f, 1);
+			var recalculatedMaskScale = new Vector3(faceScale * 1.15f, faceScale * 1.15f, 1);
 
 			if (animated)
 			{				
@@ -256,17 +256,17 @@ namespace MelneNia.Masks
 
 		private void UpdateKisses(Point[] points)
 		{
-			float startingFaceImageDistance = points.ScaleBasedOnEyes();
-			Vector3 maskScale = new Vector3(startingFaceImageDistance, startingFaceImageDistance, 1);
+			float faceScale = points.ScaleBasedOnEyes();
+			Vector3 maskScale = new Vector3(faceScale, faceScale, 1);
 
 			if (CebolinhaNode == null)
 			{
 				CebolinhaNode = Instantiate(Cebolinha);
 
-				Vector3 temp = MakeVector(points.LeftEar());
+				Vector3 leftEarPosition = MakeVector(points.LeftEar());
 				// Placed near the right screen edge at the left ear's height; Min(x / 2, 0) pushes
 				// it only further right, and only when the ear is left of centre.
-				Vector3 cebolinhaPosition = new Vector3(halfWidth - Mathf.Min(temp.x / 2f, 0), temp.y, 10);
+				Vector3 cebolinhaPosition = new Vector3(halfWidth - Mathf.Min(leftEarPosition.x / 2f, 0), leftEarPosition.y, 10);
 
 				CebolinhaNode.position = cebolinhaPosition;
 				CebolinhaNode.localScale = maskScale;

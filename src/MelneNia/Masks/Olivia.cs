@@ -53,7 +53,7 @@ namespace MelneNia.Masks
             var scaleEye = new Vector3(eyeScale, eyeScale, 1.0f);
             // Same eye-based scale times 0.81; it is used for the hair, so 280 pixels apart gives
             // about 194.
-            var cheekScale = 240.0f * (points.DistanceBetweenEyes() / 280.0f) * 0.81f;
+            var hairScale = 240.0f * (points.DistanceBetweenEyes() / 280.0f) * 0.81f;
 
             // The hair node stands for the whole set: all four nodes are created together and
             // cleared together, so the other three are assumed to exist whenever it does.
@@ -73,7 +73,7 @@ namespace MelneNia.Masks
                 
                 // Hair is scaled on all three axes, while the eyes and cheek keep a depth scale of
                 // 1.
-                hairNode.localScale = new Vector3(cheekScale, cheekScale, cheekScale);
+                hairNode.localScale = new Vector3(hairScale, hairScale, hairScale);
                 
                 leftEyeNode.localScale = scaleEye;
                 rightEyeNode.localScale = scaleEye;
@@ -85,7 +85,7 @@ namespace MelneNia.Masks
                 leftEyeNode.MoveTo(MakeVector(points[29]));
                 rightEyeNode.MoveTo(MakeVector(points[34]));                
                 rightCheekNode.MoveTo(MakeVector(points.RightCheek()));
-                hairNode.ScaleTo(new Vector3(cheekScale, cheekScale, cheekScale));
+                hairNode.ScaleTo(new Vector3(hairScale, hairScale, hairScale));
                 
                 leftEyeNode.ScaleTo(scaleEye);
                 rightEyeNode.ScaleTo(scaleEye);
@@ -224,18 +224,18 @@ namespace MelneNia.Masks
 
                     // The meow sits at the bottom edge from the start, and the cat slides from
                     // left of the screen to the bottom and then exits to the right.
-                    var mOpened = new Vector3(0, -this.halfHeight, 10);
+                    var bottomCentre = new Vector3(0, -this.halfHeight, 10);
 
-                    var mClosedLeft = new Vector3(-this.halfWidth * 1.5f, 0, 10);
-                    var mClosedRight = new Vector3(this.halfWidth * 1.5f, 0, 10);
+                    var offScreenLeft = new Vector3(-this.halfWidth * 1.5f, 0, 10);
+                    var offScreenRight = new Vector3(this.halfWidth * 1.5f, 0, 10);
 
-                    MeowNode.position = mOpened;
-                    CatNode.position = mClosedLeft;
+                    MeowNode.position = bottomCentre;
+                    CatNode.position = offScreenLeft;
 
                     var sequence = DOTween.Sequence();
-                    sequence.Append(CatNode.DOMove(mOpened, 1.0f).SetEase(Ease.OutCubic));
+                    sequence.Append(CatNode.DOMove(bottomCentre, 1.0f).SetEase(Ease.OutCubic));
                     sequence.AppendInterval(1.5f);
-                    sequence.Append(CatNode.DOMove(mClosedRight, 1.0f).SetEase(Ease.InCubic));
+                    sequence.Append(CatNode.DOMove(offScreenRight, 1.0f).SetEase(Ease.InCubic));
                     sequence.SetAutoKill(true);
                 }
             }

@@ -25,7 +25,7 @@ namespace MelneNia.Masks
         Transform Mask;
         Transform currentAnimation;
 
-        bool isHeadAnimation;
+        bool isMouthAnimation;
 
         public static bool useRotation = false;
         public static bool useLocalRotation = false;
@@ -124,12 +124,12 @@ namespace MelneNia.Masks
             if(animation == CharacterAnimationType.HeadAnimation)
             {
                 this.currentAnimation = this.PlayVideo(this.SourceAnimation1, "CenterCenter");
-                isHeadAnimation = false;
+                isMouthAnimation = false;
             }
 
             if (animation == CharacterAnimationType.MouthOpenAnimation)
             {
-                isHeadAnimation = true;
+                isMouthAnimation = true;
             }
 
             IsAnimationRunning = true;
@@ -146,7 +146,7 @@ namespace MelneNia.Masks
         /// </summary>
         public void UpdateAnimation(Point[] points)
         {
-            if (!isHeadAnimation)
+            if (!isMouthAnimation)
             {
                 return;
             }
@@ -161,12 +161,12 @@ namespace MelneNia.Masks
             if (currentAnimation == null)
             {
 
-                var crownNode = GameObject.Instantiate<Transform>(this.SourceAnimation2);
+                var animationNode = GameObject.Instantiate<Transform>(this.SourceAnimation2);
 
-                crownNode.position = desiredPosition;
-                crownNode.localScale = desiredScale;
+                animationNode.position = desiredPosition;
+                animationNode.localScale = desiredScale;
 
-                currentAnimation = crownNode;
+                currentAnimation = animationNode;
             }
             else
             {

@@ -37,7 +37,7 @@ namespace MelneNia.Masks
             // of 140 gives 120.
             float size = 240f * (points.DistanceBetweenEyes() / 280f);
             Vector3 scale = new Vector3(size, size, 1f);
-            Vector3 scale2 = new Vector3(size * 1.05f, size * 1.05f, 1f);
+            Vector3 hairScale = new Vector3(size * 1.05f, size * 1.05f, 1f);
 
             // The first frame creates and places the nodes directly, and later frames ease them
             // toward the new pose.
@@ -49,7 +49,7 @@ namespace MelneNia.Masks
                 hairNode.position = MakeVector(points.Nose());
                 rightCheekNode.position = MakeVector(points.RightCheek());
 
-                hairNode.localScale = scale2;
+                hairNode.localScale = hairScale;
                 rightCheekNode.localScale = scale;
             }
             else
@@ -57,7 +57,7 @@ namespace MelneNia.Masks
                 hairNode.MoveTo(MakeVector(points.Nose()));
                 rightCheekNode.MoveTo(MakeVector(points.RightCheek()));
 
-                hairNode.ScaleTo(scale2);
+                hairNode.ScaleTo(hairScale);
                 rightCheekNode.ScaleTo(scale);
             }
         }
@@ -121,11 +121,11 @@ namespace MelneNia.Masks
 
             var pos = MakeVector(points.LowerLip());
 
-            var lowerRight = Camera.main.ScreenToWorldPoint(new Vector3(0f, 0f, 10f));
-            var upperLeft = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width, Screen.height, 10f));
+            var lowerLeft = Camera.main.ScreenToWorldPoint(new Vector3(0f, 0f, 10f));
+            var upperRight = Camera.main.ScreenToWorldPoint(new Vector3(Screen.width, Screen.height, 10f));
             // The microphone never rises above a tenth of the screen height below world zero, so a
             // high lower lip is clamped to this limit.
-            var max = -Mathf.Abs(upperLeft.y - lowerRight.y) * 0.1f;
+            var max = -Mathf.Abs(upperRight.y - lowerLeft.y) * 0.1f;
             var min = Mathf.Min(max, pos.y);
 
             Debug.LogFormat("Mic Pos : {0} / {1}", min, max);
@@ -137,9 +137,9 @@ namespace MelneNia.Masks
 
             var mic = Object.Instantiate(MicFromLeft);
             // Scales by screen density, so a 216 dpi screen gives a scale of 75.
-            float k = (Screen.dpi / 216f) * 75f;
-            mic.position = lowerRight;
-            mic.localScale = new Vector3(k, k, k);
+            float micScale = (Screen.dpi / 216f) * 75f;
+            mic.position = lowerLeft;
+            mic.localScale = new Vector3(micScale, micScale, micScale);
             this.mic = mic;
 
             sequence.Append(
@@ -156,7 +156,7 @@ namespace MelneNia.Masks
             sequence.AppendInterval(1.2f);
 
             sequence.Append(
-                this.mic.DOMove(lowerRight, 0.5f)
+                this.mic.DOMove(lowerLeft, 0.5f)
                     .SetEase(Ease.OutCubic));
 
             sequence.SetAutoKill(true);
