@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 
 namespace MelneNia
 {
-    [AddComponentMenu("DorvoLio/DoubleTapInputField"),]
+    [AddComponentMenu("DorvoLio/DoubleTapInputField")]
     public class DoubleTapInput : InputField
     {
         public override void OnPointerClick(PointerEventData eventData)

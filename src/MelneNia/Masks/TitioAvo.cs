@@ -214,12 +214,10 @@ namespace MelneNia.Masks
             {
                 this.tigerNode = this.PlayVideo(this.Tiger, "CenterCenter");
 
-                var closedEyesNode = GameObject.Instantiate<Transform>(this.ClosedEyes);
+                this.closedEyesNode = GameObject.Instantiate<Transform>(this.ClosedEyes);
 
                 closedEyesNode.position = desiredPosition;
                 closedEyesNode.localScale = desiredEyesScale;
-
-                this.closedEyesNode = closedEyesNode;
 
                 // Needs the mask already built; the eyes stay hidden until StopAnimations shows
                 // them again.

@@ -135,12 +135,11 @@ namespace MelneNia.Masks
 
             var sequence = DOTween.Sequence();
 
-            var mic = Object.Instantiate(MicFromLeft);
+            mic = Object.Instantiate(MicFromLeft);
             // Scales by screen density, so a 216 dpi screen gives a scale of 75.
             float micScale = (Screen.dpi / 216f) * 75f;
             mic.position = lowerLeft;
             mic.localScale = new Vector3(micScale, micScale, micScale);
-            this.mic = mic;
 
             sequence.Append(
                 this.mic.DOMove(pos, 1f)
