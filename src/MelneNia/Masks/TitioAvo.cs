@@ -44,8 +44,8 @@ namespace MelneNia.Masks
 
         public override void UpdateMask(Point[] points)
         {
-            var mScaled = points.ScaleBasedOnEyes();
-            var mCenter = points.MedianPoint(27, 32);
+            var faceScale = points.ScaleBasedOnEyes();
+            var eyesCentre = points.MedianPoint(27, 32);
 
             if (eyesNode == null)
             {
@@ -57,14 +57,14 @@ namespace MelneNia.Masks
                 this.rightEarNode = GameObject.Instantiate<Transform>(this.LeftEar);
                 this.hatNode = GameObject.Instantiate<Transform>(this.Hat);
 
-                eyesNode.position = MakeVector(mCenter);
+                eyesNode.position = MakeVector(eyesCentre);
                 noseBeardAndToothNode.position = MakeVector(points[67]);
                 leftEarNode.position = MakeVector(points[13]);
                 rightEarNode.position = MakeVector(points[1]);
                 hatNode.position = MakeVector(points.Forehead());
 
-                var scaleVector = new Vector3(mScaled, mScaled, 1.0f);
-                var eyesScale = new Vector3(mScaled, mScaled, 1.0f);
+                var scaleVector = new Vector3(faceScale, faceScale, 1.0f);
+                var eyesScale = new Vector3(faceScale, faceScale, 1.0f);
 
                 this.eyesNode.localScale = eyesScale;
                 this.noseBeardAndToothNode.localScale = scaleVector;
@@ -74,14 +74,14 @@ namespace MelneNia.Masks
             }
             else
             {
-                eyesNode.MoveTo(MakeVector(mCenter));
+                eyesNode.MoveTo(MakeVector(eyesCentre));
                 noseBeardAndToothNode.MoveTo(MakeVector(points[67]));
                 leftEarNode.MoveTo(MakeVector(points[13]));
                 rightEarNode.MoveTo(MakeVector(points[1]));
                 hatNode.MoveTo(MakeVector(points.Forehead()));
 
-                var scaleVector = new Vector3(mScaled, mScaled, 1.0f);
-                var eyesScale = new Vector3(mScaled, mScaled, 1.0f);
+                var scaleVector = new Vector3(faceScale, faceScale, 1.0f);
+                var eyesScale = new Vector3(faceScale, faceScale, 1.0f);
 
                 eyesNode.ScaleTo(eyesScale);
                 noseBeardAndToothNode.ScaleTo(scaleVector);
@@ -204,8 +204,8 @@ namespace MelneNia.Masks
         private void UpdateTiger(Point[] points)
         {
             // Full eye scale with no factor: 280 pixels between eyes gives 240.
-            var mScaled = 240.0f * ((points.DistanceBetweenEyes() / 280.0f));
-            var desiredEyesScale = new Vector3(mScaled, mScaled, 1.0f);
+            var faceScale = 240.0f * ((points.DistanceBetweenEyes() / 280.0f));
+            var desiredEyesScale = new Vector3(faceScale, faceScale, 1.0f);
 
             var point = points.EyeCenter();
             var desiredPosition = MakeVector(point);
