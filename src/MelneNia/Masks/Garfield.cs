@@ -158,8 +158,8 @@ namespace MelneNia.Masks
         /// </summary>
         private void updateIHateMondays (Point[] points)
         {
-            var positionDifference = Vector3.Distance (new Vector3 ((float)points [17].x, (float)points [17].y, 0), new Vector3 ((float)points [37].x, (float)points [37].y, 0));
-            var position = MakeVector(points[18].x, points[18].y - positionDifference);
+            var eyebrowDistance = Vector3.Distance (new Vector3 ((float)points [17].x, (float)points [17].y, 0), new Vector3 ((float)points [37].x, (float)points [37].y, 0));
+            var position = MakeVector(points[18].x, points[18].y - eyebrowDistance);
 
             float faceScale = points.ScaleBasedOnEyes ();
             Vector3 scale = new Vector3 (faceScale, faceScale, 1);
